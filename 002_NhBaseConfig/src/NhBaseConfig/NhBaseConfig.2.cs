@@ -199,6 +199,40 @@ namespace NhBaseConfig
         /// </summary>
         kNhL_JackUnplugged = 30,
 
+        // Names that the config windows' message hooks use. An alias keeps the number of the
+        // member whose meaning and payload it shares.
+        ENH_CMD_RESET_TITLE = kNhL_ResetWindowTitle,
+        ENH_CMD_RELOAD_CONFIG = kNhL_Load,
+        ENH_CMD_CHANGE_LOCALIZATION = kNhL_UpdateLocalization,
+        CHANGE_LANGUAGE = kNhL_UpdateLocalization,
+        SWITCH_SONICMAPPER = kNhL_SetSMState,
+        ENH_CMD_SWITCH_APDETECTED = kNhL_SetGame,
+        ENH_CMD_SWITCH_OPACITY = kNhL_SetSMOpacity,
+        ENH_CMD_SWITCH_POSITION = kNhL_SetSMPosition,
+        ENH_CMD_SWITCH_SIZE = kNhL_SetSMSize,
+        ENH_CMD_SWITCH_ENHANCER = kNhL_SetSMNextEnhancer,
+        ENH_CMD_SWITCH_AUDIO_FILTERING_ENHANCER = kNhL_SetSMToggleAudioEnhancerState,
+        ENH_CMD_UPDATE_HIDE_SHORTCUT = kNhL_SetSMHideKey,
+        ENH_CMD_UPDATE_PLUS_OPACITY_SHORTCUT = kNhL_SetSMOpacityPlusKey,
+        ENH_CMD_UPDATE_MINUS_OPACITY_SHORTCUT = kNhL_SetSMOpacityMinusKey,
+        ENH_CMD_UPDATE_POSITION_SHORTCUT = kNhL_SetSMSwitchOverlayPosKey,
+        ENH_CMD_UPDATE_RESIZE_SHORTCUT = kNhL_SetSMAdjustOverlaySizeKey,
+        ENH_CMD_UPDATE_ENHANCER_SHORTCUT = kNhL_SetSMSwitchEnhancerKey,
+        /// <summary>
+        /// lpData : a pointer on the captured key, four ints
+        /// cbData : 16
+        /// </summary>
+        ENH_CMD_SET_SHORTCUT = 31,
+        /// <summary>
+        /// lpData : a pointer on a bool
+        /// cbData : 4 (the bool state value)
+        /// </summary>
+        ENH_CMD_SWITCH_AUDIO_FILTERING = 32,
+        /// <summary>
+        /// lpData : a pointer on a bool
+        /// cbData : 4 (the bool state value)
+        /// </summary>
+        ENH_CMD_ACTIVATE_AUDIO_FILTERING = 33,
     }
 
     /// <summary>

@@ -43,7 +43,12 @@ namespace NhBaseConfig
 
         public static void ComExceptionLoger(String exp)
         {
-
+            String userFolder = GetUserFolder();
+            System.IO.Directory.CreateDirectory(userFolder);
+            using (System.IO.StreamWriter w = System.IO.File.AppendText(userFolder + "\\ComException.log"))
+            {
+                w.WriteLine(String.Format("{0} : {1}", DateTime.Now, exp));
+            }
         }
 
         /// <summary>
