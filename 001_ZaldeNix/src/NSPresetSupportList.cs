@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Documents;
-using ObnenexSettingsIPCLib;
+using EObnenexSetting = NahimicSettingsIPCLib.ENahimicSetting;
 using System.Windows;
 using System.Xaml;
 using System.Windows.Markup;

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Runtime.InteropServices;
+using NahimicSettingsObserverHandler = ZaldeNix.ObnenexSettingsObserverHandler;
 
 namespace ZaldeNix
 {
@@ -12,7 +13,7 @@ namespace ZaldeNix
     public class NahimicSettingsBaseControl : UserControl, INahimicSettingsObserver
     {
         public static readonly DependencyProperty NSettingProperty =
-            DependencyProperty.Register("NSetting", typeof(NahimicSettingsIPCLib.ENahimicSetting), typeof(NahimicSettingsSlider));
+            DependencyProperty.Register("NSetting", typeof(NahimicSettingsIPCLib.ENahimicSetting), typeof(NahimicSettingsBaseControl));
         public static NahimicSettingsIPCLib.NahimicSettingsCOMCtrl s_NahimicSettings = null;
         public static NahimicSettingsObserverHandler s_NahimicSettingsObserverHandler = null;
 
@@ -157,7 +158,10 @@ namespace ZaldeNix
                     lock (s_NahimicSettingsObserverHandler)
                     {
                         s_NahimicSettingsObserverHandler.Dispose();
-                        Marshal.ReleaseComObject(s_NahimicSettings);
+                        if (Marshal.IsComObject(s_NahimicSettings))
+                        {
+                            Marshal.ReleaseComObject(s_NahimicSettings);
+                        }
                         s_NahimicSettingsObserverHandler = null;
                         s_NahimicSettings = null;
                     }

@@ -106,7 +106,7 @@ namespace ZaldeNix
         /// Builds fresh preset objects from disk, so earlier references no longer match by
         /// identity.
         /// </summary>
-        void ResetPresetList()
+        internal void ResetPresetList()
         {
             _presets.Clear();
             InitPresetList();

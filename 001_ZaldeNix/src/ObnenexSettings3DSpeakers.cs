@@ -1,5 +1,6 @@
 using Microsoft.Win32;
-using ObnenexSettingsIPCLib;
+using EObnenexSetting = NahimicSettingsIPCLib.ENahimicSetting;
+using ObnenexSettingsBaseControl = ZaldeNix.NahimicSettingsBaseControl;
 using System;
 using System.Linq;
 using System.Windows;
@@ -68,7 +69,7 @@ namespace ZaldeNix
                             speaker.MMDeviceId = MMDeviceID;
 
                             float windowsAngleDegree = 0f;
-                            s_ObnenexSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out windowsAngleDegree);
+                            s_NahimicSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out windowsAngleDegree);
                             // The stored value is in degrees and is converted to radians, the unit
                             // NSAngle uses.
                             double initialSpeakerRadianAngle = windowsAngleDegree * Math.PI / 180;
@@ -136,7 +137,7 @@ namespace ZaldeNix
             // IsBlind marks them as the control's own. Both switches are restored after the try
             // block, even when a COMException is swallowed.
             SubscribeToNSetting();
-            s_ObnenexSettings.SerializeOnWrite(false);
+            s_NahimicSettings.SerializeOnWrite(false);
             this.IsBlind = true;
             try
             {
@@ -286,7 +287,7 @@ namespace ZaldeNix
                         float windowsAngleDegree = 0f;
                         // Settings hold angles in degrees, while NSAngle is in radians. For
                         // example, 30 degrees becomes about 0.524.
-                        s_ObnenexSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out windowsAngleDegree);
+                        s_NahimicSettings.GetFloatSetting(speaker.NSAudioChannelSetting, out windowsAngleDegree);
                         double initialSpeakerRadianAngle = windowsAngleDegree * Math.PI / 180;
                         speaker.NSAngle = initialSpeakerRadianAngle;
                         UpdateSpeakerAngle(speaker);
@@ -303,7 +304,7 @@ namespace ZaldeNix
             catch (System.Runtime.InteropServices.COMException)
             {
             }
-            s_ObnenexSettings.SerializeOnWrite(true);
+            s_NahimicSettings.SerializeOnWrite(true);
             this.IsBlind = false;
         }
 
@@ -336,7 +337,7 @@ namespace ZaldeNix
                 if (eSetting == speaker.NSAudioChannelSetting)
                 {
                     float windowsAngleDegree = 0f;
-                    s_ObnenexSettings.GetFloatSetting(eSetting, out windowsAngleDegree);
+                    s_NahimicSettings.GetFloatSetting(eSetting, out windowsAngleDegree);
                     // The stored value is in degrees and is converted to radians before it is
                     // compared with NSAngle.
                     double newAngle = windowsAngleDegree * Math.PI / 180;

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsIPCLib;
+using EObnenexSetting = NahimicSettingsIPCLib.ENahimicSetting;
+using ObnenexSettingsBaseControl = ZaldeNix.NahimicSettingsBaseControl;
 using System.Runtime.InteropServices;
 
 namespace ZaldeNix
@@ -144,11 +145,11 @@ namespace ZaldeNix
         public ObnenexSettingsDevicesList() : base()
         {
             int iCount = 0;
-            ObnenexSettingsBaseControl.s_ObnenexSettings.GetObnenexSettingsDeviceCount(out iCount);
+            ObnenexSettingsBaseControl.s_NahimicSettings.GetObnenexSettingsDeviceCount(out iCount);
             string strCodeName;
             for (int i = 0; i < iCount; i++)
             {
-                ObnenexSettingsBaseControl.s_ObnenexSettings.GetDeviceCodeName(i, out strCodeName);
+                ObnenexSettingsBaseControl.s_NahimicSettings.GetDeviceCodeName(i, out strCodeName);
                 this.Add(new ObnenexSettingsDevice(i, strCodeName));
             }
         }
@@ -159,7 +160,7 @@ namespace ZaldeNix
             {
                 // The id goes to COM first; if that throws, the stored selection stays unchanged.
                 // Find returns null for an id not in the list.
-                ObnenexSettingsBaseControl.s_ObnenexSettings.SetObnenexDeviceId(iId);
+                ObnenexSettingsBaseControl.s_NahimicSettings.SetObnenexDeviceId(iId);
                 m_SelectedObnenexSettignsDevice = this.Find((ObnenexSettingsDevice item) => { return item.m_iId == iId; });
             }
             catch (COMException ee)

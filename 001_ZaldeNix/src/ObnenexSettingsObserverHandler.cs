@@ -1,4 +1,8 @@
-using ObnenexSettingsIPCLib;
+using NahimicSettingsIPCLib;
+using ObnenexSettingsIPCLib = NahimicSettingsIPCLib;
+using EObnenexSetting = NahimicSettingsIPCLib.ENahimicSetting;
+using IObnenexSettingsObserver = ZaldeNix.INahimicSettingsObserver;
+using ObnenexSettingsBaseControl = ZaldeNix.NahimicSettingsBaseControl;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -43,9 +47,9 @@ namespace ZaldeNix
             {
                 if (m_bRegistered == false)
                 {
-                    ObnenexSettingsBaseControl.s_ObnenexSettings.StartMonitoring();
+                    ObnenexSettingsBaseControl.s_NahimicSettings.StartMonitoring();
                     ObnenexSettingsIPCLib.IObnenexSettingsManagedObserver thisCopy = this;
-                    ObnenexSettingsBaseControl.s_ObnenexSettings.SubscribeManaged(ref thisCopy);
+                    ObnenexSettingsBaseControl.s_NahimicSettings.SubscribeManaged(ref thisCopy);
                     m_bRegistered = true;
                 }
             }
@@ -60,9 +64,9 @@ namespace ZaldeNix
                 // is gone.
                 if ((m_bRegistered == true) && (m_Observers.Count == 0))
                 {
-                    ObnenexSettingsBaseControl.s_ObnenexSettings.StopMonitoring();
+                    ObnenexSettingsBaseControl.s_NahimicSettings.StopMonitoring();
                     ObnenexSettingsIPCLib.IObnenexSettingsManagedObserver thisCopy = this;
-                    ObnenexSettingsBaseControl.s_ObnenexSettings.UnsubscribeManaged(ref thisCopy);
+                    ObnenexSettingsBaseControl.s_NahimicSettings.UnsubscribeManaged(ref thisCopy);
                     m_bRegistered = false;
                 }
             }

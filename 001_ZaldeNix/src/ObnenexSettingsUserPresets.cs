@@ -2,7 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ObnenexSettingsIPCLib;
+using EObnenexSetting = NahimicSettingsIPCLib.ENahimicSetting;
+using ObnenexSettingsBaseControl = ZaldeNix.NahimicSettingsBaseControl;
+using ObnenexSettingsUserPresetManager = ZaldeNix.NahimicSettingsUserPresetManager;
 using System.IO;
 using System.Windows.Markup;
 using System.Windows.Input;
@@ -342,10 +344,10 @@ namespace ZaldeNix
         private void UpdateSaveButton()
         {
             NSPreset preset = ObnenexSettingsUserPresetManager.Instance.CurrentPreset;
-            UseObnenexSettings();
+            UseNahimicSettings();
             bool bModified = false;
-            s_ObnenexSettings.GetBoolSetting(EObnenexSetting.eNSI_IsPresetModified, out bModified);
-            ReleaseObnenexSettings();
+            s_NahimicSettings.GetBoolSetting(EObnenexSetting.eNSI_IsPresetModified, out bModified);
+            ReleaseNahimicSettings();
             if (bModified)
                 System.Console.WriteLine("preset is saved");
             // Save is enabled only for a current, non-default preset whose modified flag is false;
@@ -394,16 +396,30 @@ namespace ZaldeNix
             // A name clash is resolved once by appending " Imported" and forcing the .nsx
             // extension; File.Copy throws if that second name also exists, for example "a.nsx"
             // becoming "a Imported.nsx".
-            String fileName = NSPresetDirectory + "/" + Path.GetFileName(nsxFilePath);
+            String presetDirectory = ObnenexSettingsUserPresetManager.Instance.NSPresetDirectory;
+            String fileName = presetDirectory + "/" + Path.GetFileName(nsxFilePath);
             //Rename preset is preset with same name already exists
             if (File.Exists(fileName))
             {
                 string presetName = Path.GetFileNameWithoutExtension(fileName);
                 presetName += " Imported";
-                fileName = NSPresetDirectory + "/" + presetName + ".nsx";
+                fileName = presetDirectory + "/" + presetName + ".nsx";
             }
             //Copy files to obnenex directories
             File.Copy(nsxFilePath, fileName);
+        }
+
+        /// Imports the chosen .nsx file and reloads the list, keeping the current preset selected
+        private void NSImportPreset_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Preset (*.nsx)|*.nsx";
+            if (dialog.ShowDialog() == true)
+            {
+                ImportNSPresetFromNSX(dialog.FileName);
+                ObnenexSettingsUserPresetManager.Instance.ResetPresetList();
+                UpdateCurrentPreset();
+            }
         }
 
         private void NSDelPreset_Click(object sender, RoutedEventArgs e)

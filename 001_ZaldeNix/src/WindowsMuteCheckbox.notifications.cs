@@ -9,9 +9,9 @@ namespace ZaldeNix
     /// </summary>
     public class MMDeviceMuteNotification : IMMNotificationClient
     {
-        private WindowsMuteCheckbox windowsVolumeCheckbox;
+        private IMMDeviceControl windowsVolumeCheckbox;
 
-        public MMDeviceMuteNotification(WindowsMuteCheckbox windowsVolumeCheckbox)
+        public MMDeviceMuteNotification(IMMDeviceControl windowsVolumeCheckbox)
         {
             this.windowsVolumeCheckbox = windowsVolumeCheckbox;
         }
@@ -43,5 +43,13 @@ namespace ZaldeNix
         {
 
         }
+    }
+
+    /// <summary>
+    /// A control that reloads its endpoint when Windows reports a device change.
+    /// </summary>
+    public interface IMMDeviceControl
+    {
+        void updateAudioDevice();
     }
 }

@@ -10,7 +10,7 @@ using System.Windows.Input;
 namespace ZaldeNix
 {
     [TemplatePart(Name = "PART_WMuteCheckbox", Type = typeof(CheckBox))]
-    public partial class WindowsMuteCheckbox : UserControl
+    public partial class WindowsMuteCheckbox : UserControl, IMMDeviceControl
     {
         /// <summary>
         /// Mirrors the Windows mute state of one audio endpoint, either by device id or the default

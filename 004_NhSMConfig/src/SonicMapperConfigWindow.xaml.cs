@@ -389,7 +389,7 @@ namespace NhSMConfig
                                     NhBaseConfig.NhLauncher.SetBarModel((uint)nhConfigWindow.appParameters.BarModel);
                                     // Bar opacity and colour are only sent when a volume bar model
                                     // is in use.
-                                    if (nhConfigWindow.appParameters.BarModel != VolumeBarModel.NONE)
+                                    if (nhConfigWindow.appParameters.BarModel != EModel.kModel_None)
                                     {
                                         NhBaseConfig.NhLauncher.SetBarOpacity(nhConfigWindow.appParameters.BarOpacity);
                                         if (nhConfigWindow.appParameters.UseEnhancerColor)
@@ -527,7 +527,7 @@ namespace NhSMConfig
                                     if (!HasData(dataStruct, sizeof(float)))
                                         break;
                                     float size = *(float*)dataStruct.lpData.ToPointer();
-                                    nhConfigWindow.appParameters.Size = (double)size;
+                                    nhConfigWindow.appParameters.Size = size;
                                 }
                                 break;
                             case NhBaseConfig.ENhLauncherCommand.ENH_CMD_SWITCH_ENHANCER:
