@@ -4,7 +4,7 @@
  * one draws the sonic mapper into the window it is given; this one keeps that target and never
  * has a frame: GetCurrentImageBytes reports 0 bytes, so the config window loads, polls and closes
  * as it does with the renderer, and its image stays blank.
- * Build: x86_64-w64-mingw32-gcc -shared -static-libgcc -o bin/nhBriveriaU7CamoSMDisplayClient.dll SMDisplayClient.c
+ * Build (32-bit, as NhSMConfig.exe runs): i686-w64-mingw32-gcc -shared -static-libgcc -o bin/nhBriveriaU7CamoSMDisplayClient.dll SMDisplayClient.c
  */
 #include <stdint.h>
 
