@@ -310,6 +310,9 @@ namespace NhSMConfig
 	    	Color9RadioButton.IsChecked = true;
 	    else if (_barRGBColor[0] == RGBColor10[0] && _barRGBColor[1] == RGBColor10[1] && _barRGBColor[2] == RGBColor10[2])
 	    	Color10RadioButton.IsChecked = true;
+	    // Checking a palette button in enhancer mode switches to monochrome (ColorPanel_Checked),
+	    // so the loaded colour mode is put back.
+	    EnhancerColorRadioButton.IsChecked = _oldValueOfUseEnhancerColor;
 	    #endregion
         }
 
@@ -361,7 +364,7 @@ namespace NhSMConfig
         /// <summary>
         /// Moves the opacity slider from outside without sending the value back to the launcher.
         /// The opacity is already applied there, and the ValueChanged handler would otherwise push
-        /// it a second time.
+        /// it a second time. The value is still kept, so that the window saves it.
         /// </summary>
         public void SetOpacity(double opacity)
         {
@@ -370,6 +373,7 @@ namespace NhSMConfig
             _isOpacityBlind = true;
             this.Opacity.Value = opacity * 100;
             _isOpacityBlind = false;
+            _opacity = opacity;
         }
 
         /// <summary>
