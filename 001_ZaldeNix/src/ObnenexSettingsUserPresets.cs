@@ -200,7 +200,7 @@ namespace ZaldeNix
                 // syncing to the manager, so a programmatic sync does not load the preset again.
                 if (selectedPreset != ObnenexSettingsUserPresetManager.Instance.CurrentPreset)
                 {
-                    ObnenexSettingsUserPresetManager.Instance.SelectPreset(selectedPreset);
+                    LoadPreset(selectedPreset);
                 }
                 PART_NSDelPreset.IsEnabled = !selectedPreset.IsDefault;
             }

@@ -42,11 +42,14 @@ namespace NhMainConfig
         }
 
         /// <summary>
-        /// Any setting that changes, a preset load included, is shown again.
+        /// Any setting that changes, a preset load included, is shown again. The shown layout's
+        /// speakers are read again too: ObnenexSettings3DSpeakers moves only the first speaker of
+        /// a setting, and each layout has its own.
         /// </summary>
         public override void Notify(ENahimicSetting eSetting)
         {
             UpdateSettings();
+            Speakers3D.NSAudioMask = Speakers3D.NSAudioMask;
         }
 
         private void UpdateSettings()

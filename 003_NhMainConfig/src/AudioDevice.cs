@@ -77,6 +77,12 @@ namespace NhMainConfig
             }
         }
 
+        // The record mixer's list box shows the devices by this text.
+        public override string ToString()
+        {
+            return Name;
+        }
+
         public override bool Equals(object obj)
         {
             AudioDevice audioDevice = obj as AudioDevice;

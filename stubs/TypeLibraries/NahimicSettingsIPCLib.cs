@@ -71,7 +71,6 @@ namespace NahimicSettingsIPCLib
         enumSetting_SonicMapper_Processing,
         ENS_AUDIO_FILTERING,
         ENS_AUDIO_FILTERING_ACTIVATE,
-        RT_SETTING_SONICMAPPERSTATUS,
         RT_SETTING_BEAMFORMING_CTRLSTATUS,
         // The settings that NhMainConfig's right panel edits.
         RT_SETTING_VIRTUALSURROUND_STATUS,
@@ -79,6 +78,8 @@ namespace NahimicSettingsIPCLib
         RT_SETTING_VOICE_STATUS,
         RT_SETTING_REVERB_TYPE,
         RT_SETTING_MIC_NOISEREDUCTION_STATUS,
+        // NhMainConfig's name for the sonic mapper state that NhSMConfig /smstate sets.
+        RT_SETTING_SONICMAPPERSTATUS = enumSetting_SonicMapper_State,
     }
 
     public struct FltArray
