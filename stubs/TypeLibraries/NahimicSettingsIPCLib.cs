@@ -146,7 +146,6 @@ namespace NahimicSettingsIPCLib
         bool m_bSerializeOnWrite = true;
         bool m_bInBatch;
         bool m_bMonitoring;
-        int m_nDeviceId;
 
         public NahimicSettingsCOMCtrlClass()
         {
@@ -324,10 +323,12 @@ namespace NahimicSettingsIPCLib
             strCodeName = s_DeviceCodeNames[nId];
         }
 
+        /// <summary>
+        /// The list holds one device, so selecting a listed id changes nothing else.
+        /// </summary>
         public void SetObnenexDeviceId(int nId)
         {
             CheckDeviceId(nId);
-            m_nDeviceId = nId;
         }
 
         static void CheckDeviceId(int nId)
