@@ -10,24 +10,33 @@ namespace NhTests
     {
         const string KeyPath = "SOFTWARE\\BravoRo.Inc\\nhBriveriaU7Camo\\1.0.10";
 
+        /// <summary>
+        /// Only the "lang" value is changed, and what was there is put back afterwards.
+        /// </summary>
         static ELanguage LanguageWith(object lang, string culture)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false);
             CultureInfo saved = Thread.CurrentThread.CurrentCulture;
-            try
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath))
             {
-                if (lang != null)
+                object savedLang = key.GetValue("lang");
+                RegistryValueKind savedKind = savedLang == null ? RegistryValueKind.DWord : key.GetValueKind("lang");
+                try
                 {
-                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey(KeyPath))
+                    if (lang != null)
                         key.SetValue("lang", lang, RegistryValueKind.DWord);
+                    else
+                        key.DeleteValue("lang", false);
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+                    return NhLauncher.GetCurrentLanguage();
                 }
-                Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
-                return NhLauncher.GetCurrentLanguage();
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = saved;
-                Registry.CurrentUser.DeleteSubKeyTree(KeyPath, false);
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = saved;
+                    if (savedLang != null)
+                        key.SetValue("lang", savedLang, savedKind);
+                    else
+                        key.DeleteValue("lang", false);
+                }
             }
         }
 

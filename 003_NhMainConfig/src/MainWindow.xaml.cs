@@ -550,7 +550,10 @@ namespace NhMainConfig
                     PlaybackMuteCheckbox.MMDeviceID = audioDevice.ID;
 
                     if( advPanelBorderUC != null )
+                    {
+                        advPanelBorderUC.Speakers3D.MMDeviceID = audioDevice.ID;
                         advPanelBorderUC.ModifyVisibleSpeaker( waveFormatExt.nChannels );
+                    }
                 }
             }
             else
