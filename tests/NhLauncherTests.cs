@@ -1,4 +1,6 @@
+using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Win32;
 using NhBaseConfig;
@@ -47,6 +49,14 @@ namespace NhTests
             Assert.Equal((ELanguage)1050, LanguageWith(1050, "fr-FR"));
             Assert.Equal(ELanguage.kLang_fr, LanguageWith(null, "fr-FR"));
             Assert.Equal(ELanguage.kLang_en, LanguageWith(null, "fr-CA"));
+        }
+
+        [Fact]
+        public void CopyDataStruct_HasTheNativeLayoutForThisProcess()
+        {
+            // COPYDATASTRUCT is { ULONG_PTR dwData; DWORD cbData; PVOID lpData; }.
+            Assert.Equal(IntPtr.Size, (int)Marshal.OffsetOf(typeof(Win32API.COPYDATASTRUCT), "cbData"));
+            Assert.Equal(2 * IntPtr.Size, (int)Marshal.OffsetOf(typeof(Win32API.COPYDATASTRUCT), "lpData"));
         }
     }
 }

@@ -664,7 +664,7 @@ namespace NhMainConfig
             MenuItemOutputMediumImpedance.Visibility = Visibility.Hidden;
             MenuItemOutputHighImpedance.Visibility = Visibility.Hidden;
 
-            if (audioDevice.State == DeviceState.Active)
+            if (audioDevice != null && audioDevice.State == DeviceState.Active)
             {
                 MenuItemOutputDefaultDevice.IsEnabled = true;
 
@@ -1099,7 +1099,8 @@ namespace NhMainConfig
             {
                 programFilesLocation = Environment.GetEnvironmentVariable("ProgramFiles(x86)");
             }
-            programFilesLocation = Environment.GetEnvironmentVariable("ProgramFiles");
+            else
+                programFilesLocation = Environment.GetEnvironmentVariable("ProgramFiles");
             System.Diagnostics.Process.Start(programFilesLocation + @"\Dolby Home Theater v4\pcee4e.exe");
         }
 

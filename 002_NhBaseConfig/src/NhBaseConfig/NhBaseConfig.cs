@@ -22,13 +22,23 @@ namespace NhBaseConfig
         public static void CheckSingleInstance()
         {
             Process[] mProc = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-            foreach (Process mProcess in mProc.Where(p => p.MainWindowHandle != IntPtr.Zero))
+            try
             {
-                Win32API.ShowWindow(mProcess.MainWindowHandle, Win32API.SW_SHOWNORMAL);
-                // Uses Application.Current, so this must run on the WPF thread. The return ends
-                // the loop after the first window found.
-                Application.Current.Shutdown();
-                return;
+                foreach (Process mProcess in mProc.Where(p => p.MainWindowHandle != IntPtr.Zero))
+                {
+                    Win32API.ShowWindow(mProcess.MainWindowHandle, Win32API.SW_SHOWNORMAL);
+                    // Uses Application.Current, so this must run on the WPF thread. The return ends
+                    // the loop after the first window found.
+                    Application.Current.Shutdown();
+                    return;
+                }
+            }
+            finally
+            {
+                foreach (Process mProcess in mProc)
+                {
+                    mProcess.Dispose();
+                }
             }
         }
 

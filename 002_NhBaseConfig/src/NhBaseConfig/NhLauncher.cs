@@ -52,7 +52,7 @@ namespace NhBaseConfig
         {
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((uint)eEnhancer);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_DisplayEnhancer;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_DisplayEnhancer;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(int);
             // WM_COPYDATA data is only valid during the call. The buffer can be freed here because
@@ -68,7 +68,7 @@ namespace NhBaseConfig
             uint dwState = (uint)(bState ? 1 : 0);
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc(dwState);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_DisplayAudioEnhancerState;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_DisplayAudioEnhancerState;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(int);
             SendCopyData(cds);
@@ -82,7 +82,7 @@ namespace NhBaseConfig
             // while digits beyond float precision are lost.
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((float)opacity);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMOpacity;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMOpacity;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(float);
             SendCopyData(cds);
@@ -106,7 +106,7 @@ namespace NhBaseConfig
 
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMPosition;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMPosition;
             cds.lpData = preAllocatedFloatArray;
             cds.cbData = 2 * 4;//2 floats
             SendCopyData(cds);
@@ -118,7 +118,7 @@ namespace NhBaseConfig
         {
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((float)size);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMSize;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSize;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(float);
             SendCopyData(cds);
@@ -132,7 +132,7 @@ namespace NhBaseConfig
         public static void StartCaptureKey()
         {
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_StartCaptureKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_StartCaptureKey;
             cds.lpData = System.IntPtr.Zero;
             cds.cbData = 0;
             SendCopyData(cds);
@@ -144,7 +144,7 @@ namespace NhBaseConfig
         public static void StopCaptureKey()
         {
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_StopCaptureKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_StopCaptureKey;
             cds.lpData = System.IntPtr.Zero;
             cds.cbData = 0;
             SendCopyData(cds);
@@ -162,7 +162,7 @@ namespace NhBaseConfig
 
             //buffer suppose to be allocated yet
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMHideKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMHideKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -180,7 +180,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
        
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMMoveKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMMoveKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -193,7 +193,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMOpacityPlusKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMOpacityPlusKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -208,7 +208,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMOpacityMinusKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMOpacityMinusKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -222,7 +222,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMSizePlusKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSizePlusKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -236,7 +236,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMSizeMinusKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSizeMinusKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -250,7 +250,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMSwitchOverlayPosKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSwitchOverlayPosKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -264,7 +264,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMAdjustOverlaySizeKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMAdjustOverlaySizeKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -278,7 +278,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMSwitchEnhancerKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSwitchEnhancerKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -292,7 +292,7 @@ namespace NhBaseConfig
             Marshal.Copy(Key, 0, preAllocatedIntArray, Key.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMActivateAudiodFilteringKey;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMActivateAudiodFilteringKey;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * Key.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -307,7 +307,7 @@ namespace NhBaseConfig
         {
             IntPtr IntPtr_Model = Win32API.IntPtrAlloc(Model);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetBarModel;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetBarModel;
             cds.lpData = IntPtr_Model;
             cds.cbData = 4;//sizeof(uint);
             SendCopyData(cds);
@@ -322,7 +322,7 @@ namespace NhBaseConfig
         {
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((float)opacity);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetBarOpacity;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetBarOpacity;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(float);
             SendCopyData(cds);
@@ -340,7 +340,7 @@ namespace NhBaseConfig
             Marshal.Copy(RGBColor, 0, preAllocatedIntArray, RGBColor.Length);
 
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetBarColor;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetBarColor;
             cds.lpData = preAllocatedIntArray;
             cds.cbData = 4 * RGBColor.Length; // 4 bytes per int
             SendCopyData(cds);
@@ -354,7 +354,7 @@ namespace NhBaseConfig
         public static void SendLoaded()
         {
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_Load;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_Load;
             cds.lpData = IntPtr.Zero;
             cds.cbData = 0;
             SendCopyData(cds);
@@ -366,7 +366,7 @@ namespace NhBaseConfig
         public static void OpenSonicMapperConfig()
         {
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_OpenSMConfig;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_OpenSMConfig;
             cds.lpData = IntPtr.Zero;
             cds.cbData = 0;
             SendCopyData(cds);
@@ -383,7 +383,7 @@ namespace NhBaseConfig
             try
             {
                 // The key path is a literal and does not follow the version constants.
-                Microsoft.Win32.RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\BravoRo.Inc\\nhBriveriaU7Camo\\1.0.10");
+                using Microsoft.Win32.RegistryKey subKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\BravoRo.Inc\\nhBriveriaU7Camo\\1.0.10");
                 // A key with no values is treated as missing. If "lang" is absent or not an int,
                 // the cast throws and the culture fallback below is used.
                 if (subKey != null && subKey.ValueCount > 0)
@@ -514,7 +514,7 @@ namespace NhBaseConfig
             int nNewState = isEnabled ? 1 : 0;
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((uint)nNewState);
             Win32API.COPYDATASTRUCT cds;
-            cds.dwData = (UInt32)ENhLauncherCommand.kNhL_SetSMState;
+            cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMState;
             cds.lpData = preAllocatedBuffer;
             cds.cbData = 4;//sizeof(int);
             SendCopyData(cds);

@@ -29,12 +29,13 @@ namespace NhBaseConfig
 
         /// <summary>
         /// Field order must stay dwData, cbData, lpData to match the native COPYDATASTRUCT.
-        /// Sequential layout keeps that order when the struct is marshaled.
+        /// Sequential layout keeps that order when the struct is marshaled. dwData is pointer-sized
+        /// (ULONG_PTR), as natively, so the layout holds in 32-bit and 64-bit processes.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
         public struct COPYDATASTRUCT
         {
-            public UInt32 dwData;
+            public IntPtr dwData;
             public Int32 cbData;       // Taille du message en octet
             public IntPtr lpData;     // Message
         }
