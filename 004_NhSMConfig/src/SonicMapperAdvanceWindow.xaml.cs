@@ -106,7 +106,7 @@ namespace NhSMConfig
 
             this.SetSMThumbPosition(_parameters.Position);
 
-            _hideKey = _parameters.HideKey;
+            _hideKey = (int[])_parameters.HideKey.Clone();
             HideShowKey.Text = "";
             for (int i = 0; i < _hideKey.Length; i++)
             {
@@ -120,7 +120,7 @@ namespace NhSMConfig
                 }
             }
 
-            _opacityPlusKey = _parameters.OpacityPlusKey;
+            _opacityPlusKey = (int[])_parameters.OpacityPlusKey.Clone();
             string tmpKey = "";
             for (int i = 0; i < _opacityPlusKey.Length; i++)
             {
@@ -135,7 +135,7 @@ namespace NhSMConfig
             }
             RecordOpacityPlusKey.Text = tmpKey;
 
-            _opacityMinusKey = _parameters.OpacityMinusKey;
+            _opacityMinusKey = (int[])_parameters.OpacityMinusKey.Clone();
             tmpKey = "";
             for (int i = 0; i < _opacityMinusKey.Length; i++)
             {
@@ -150,7 +150,7 @@ namespace NhSMConfig
             }
             RecordOpacityMinusKey.Text = tmpKey;
             
-            _switchOverlayPosKey = _parameters.SwitchOverlayPosKey;
+            _switchOverlayPosKey = (int[])_parameters.SwitchOverlayPosKey.Clone();
             tmpKey = "";
             for (int i = 0; i < _switchOverlayPosKey.Length; i++)
             {
@@ -165,7 +165,7 @@ namespace NhSMConfig
             }
             SwitchOverlayPosKey.Text = tmpKey;
 
-            _adjustOverlaySizeKey = _parameters.AdjustOverlaySizeKey;
+            _adjustOverlaySizeKey = (int[])_parameters.AdjustOverlaySizeKey.Clone();
             tmpKey = "";
             for (int i = 0; i < _adjustOverlaySizeKey.Length; i++)
             {
@@ -180,7 +180,7 @@ namespace NhSMConfig
             }
             AdjustOverlaySizeKey.Text = tmpKey;
 
-	    _switchEnhancerKey = _parameters.SwitchEnhancerKey;
+	    _switchEnhancerKey = (int[])_parameters.SwitchEnhancerKey.Clone();
 	    tmpKey = "";
 	    for (int i = 0; i < _switchEnhancerKey.Length; i++)
 	    {
@@ -195,7 +195,7 @@ namespace NhSMConfig
 	    }
 	    SwitchEnhancerKey.Text = tmpKey;
 
-	    _activateAudiodFilteringKey = _parameters.ActivateAudiodFilteringKey;
+	    _activateAudiodFilteringKey = (int[])_parameters.ActivateAudiodFilteringKey.Clone();
 	    tmpKey = "";
 	    for (int i = 0; i < _activateAudiodFilteringKey.Length; i++)
 	    {
@@ -263,8 +263,9 @@ namespace NhSMConfig
 	    _barOpacity = _parameters.BarOpacity;
 	    this.BarOpacity.Value = _barOpacity * 100;
 
-	    // The loaded value is kept separately because the colour-mode handlers overwrite
-	    // _parameters.UseEnhancerColor immediately. Window_Closed restores it on Cancel.
+	    // The saved value is kept separately because the colour-mode handlers overwrite
+	    // _parameters.UseEnhancerColor immediately. SaveAdvancedParameters updates it, and on
+	    // Cancel ResetAdvancedParameters sends it and Window_Closed restores it.
 	    _useEnhancerColor = _parameters.UseEnhancerColor;
 	    _oldValueOfUseEnhancerColor = _parameters.UseEnhancerColor;
 	    _barRGBColor = _parameters.BarRGBColor;
@@ -607,21 +608,21 @@ namespace NhSMConfig
         }
 
         /// <summary>
-        /// Key arrays and the bar colour are stored by reference, not copied. Any later in-place
-        /// change, such as SetCurrentShortcut, reaches _parameters through the shared array.
+        /// Key arrays are copied, because SetCurrentShortcut changes the window's arrays in place.
+        /// The bar colour is stored by reference; it is only ever replaced, never changed in place.
         /// </summary>
         private void SaveAdvancedParameters()
         {
             _parameters.Smoothness = _smoothness;
             _parameters.Opacity = _opacity;
             _parameters.Position = _position;
-            _parameters.HideKey = _hideKey;
-            _parameters.OpacityPlusKey = _opacityPlusKey;
-            _parameters.OpacityMinusKey = _opacityMinusKey;
-            _parameters.SwitchOverlayPosKey = _switchOverlayPosKey;
-            _parameters.AdjustOverlaySizeKey = _adjustOverlaySizeKey;
-            _parameters.SwitchEnhancerKey = _switchEnhancerKey;
-            _parameters.ActivateAudiodFilteringKey = _activateAudiodFilteringKey;
+            _parameters.HideKey = (int[])_hideKey.Clone();
+            _parameters.OpacityPlusKey = (int[])_opacityPlusKey.Clone();
+            _parameters.OpacityMinusKey = (int[])_opacityMinusKey.Clone();
+            _parameters.SwitchOverlayPosKey = (int[])_switchOverlayPosKey.Clone();
+            _parameters.AdjustOverlaySizeKey = (int[])_adjustOverlaySizeKey.Clone();
+            _parameters.SwitchEnhancerKey = (int[])_switchEnhancerKey.Clone();
+            _parameters.ActivateAudiodFilteringKey = (int[])_activateAudiodFilteringKey.Clone();
 
 		    #region Texture Bar Model
 
@@ -629,6 +630,7 @@ namespace NhSMConfig
             _parameters.GeometricShape = _geometricShape;
             _parameters.BarOpacity = _barOpacity;
             _parameters.UseEnhancerColor = _useEnhancerColor;
+            _oldValueOfUseEnhancerColor = _useEnhancerColor;
             _parameters.BarRGBColor = _barRGBColor;
 
 		    #endregion
@@ -674,8 +676,9 @@ namespace NhSMConfig
 
 	    // Uses the same rule as EnhancerColor_Checked: the colour of the first enabled enhancer, 1
 	    // to 4, of the active preset. If there is no preset or no enhancer is on, no colour is
-	    // sent.
-	    if (_parameters.UseEnhancerColor)
+	    // sent. The saved mode is used, because the colour-mode handlers have already written the
+	    // mode picked in this window into _parameters.
+	    if (_oldValueOfUseEnhancerColor)
 	    {
 		    Preset parametersPreset = _parameters.PresetManager.GetPresetFromID(_parameters.ActivePresetID);
 		    if(null != parametersPreset && null != parametersPreset.Enhancer1 && parametersPreset.Enhancer1.State == true)
@@ -842,7 +845,7 @@ namespace NhSMConfig
 	    this.RecordSwitchEnhancerKeyButton.IsChecked = false;
             _currentShortcutBox = this.ActivateAudiodFilteringKey;
             _currentKeyArray = _activateAudiodFilteringKey;
-            _currentShortcutBox.Text = "Type a new shortcut...";
+            _currentShortcutBox.SetResourceReference(TextBox.TextProperty, "TypeNewShortcutText");
             NhBaseConfig.NhLauncher.StartCaptureKey();
         }
 

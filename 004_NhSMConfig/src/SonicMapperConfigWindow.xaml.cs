@@ -545,9 +545,13 @@ namespace NhSMConfig
                                         Preset preset = nhConfigWindow.appParameters.PresetManager.GetPresetFromID(nhConfigWindow.appParameters.ActivePresetID);
                                         // Moves the active preset on to its next enhancer and then
                                         // redraws the radio buttons from the preset's state, so
-                                        // the UI shows whatever the preset chose.
-                                        preset.ActiveNextEnhancer(nhConfigWindow.appParameters.UseEnhancerColor);
-                                        nhConfigWindow.UpdatePresetDisplay();
+                                        // the UI shows whatever the preset chose. Nothing happens
+                                        // when the active id matches no preset.
+                                        if (preset != null)
+                                        {
+                                            preset.ActiveNextEnhancer(nhConfigWindow.appParameters.UseEnhancerColor);
+                                            nhConfigWindow.UpdatePresetDisplay();
+                                        }
                                     }
                                 })
                                 );
@@ -564,10 +568,14 @@ namespace NhSMConfig
                                         Preset preset = nhConfigWindow.appParameters.PresetManager.GetPresetFromID(nhConfigWindow.appParameters.ActivePresetID);
                                         // The global audio filtering flag and the active preset's
                                         // audio enhancer state are flipped together, keeping the
-                                        // two in step on every toggle.
-                                        nhConfigWindow.appParameters.EnableAudioFiltering = !nhConfigWindow.appParameters.EnableAudioFiltering;
-                                        preset.ToggleAudioEnhancerState();
-                                        nhConfigWindow.UpdatePresetDisplay();
+                                        // two in step on every toggle. Neither changes when the
+                                        // active id matches no preset.
+                                        if (preset != null)
+                                        {
+                                            nhConfigWindow.appParameters.EnableAudioFiltering = !nhConfigWindow.appParameters.EnableAudioFiltering;
+                                            preset.ToggleAudioEnhancerState();
+                                            nhConfigWindow.UpdatePresetDisplay();
+                                        }
                                     }
                                 })
                                 );
