@@ -173,8 +173,8 @@ namespace ZaldeNix
         public static double MathMod(double a, double b)
         {
             // Wraps a into [0,b) for b>0, even when a is negative; for example, MathMod(-1, 360) =
-            // (360 - 1) % 360 = 359.
-            return (System.Math.Abs(a * b) + a) % b;
+            // (-1 % 360 + 360) % 360 = 359.
+            return (a % b + b) % b;
         }
 
         /// <summary>

@@ -39,6 +39,7 @@ namespace ZaldeNix
         public bool Symmetry = false;
         private Point canvasCenter;
         private bool IsTemplateApplied;
+        private bool IsSpeakerHandlersAdded;
 
         /// <summary>
         /// The audio mode to show.
@@ -152,95 +153,102 @@ namespace ZaldeNix
                 PART_NS3DCanvas.Width = NSSpeakersRadius * 2 + 10;
                 canvasCenter = new Point(PART_NS3DCanvas.Width / 2, PART_NS3DCanvas.Height / 2);
 
-                PART_NSSpeakerFL71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFL71.Click += NSSpeaker_Click;
-                PART_NSSpeakerFL71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFL71.PreviewMouseUp += NSSPeaker_MouseUp;
+                // The buttons' handlers are added at the first load only; a later load (after an
+                // unload, e.g. a tab switch) would add them again and run each one several times.
+                if (IsSpeakerHandlersAdded == false)
+                {
+                    PART_NSSpeakerFL71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFL71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFL71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFL71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFR71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFR71.Click += NSSpeaker_Click;
-                PART_NSSpeakerFR71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFR71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFR71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFR71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFR71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFR71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFC71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFC71.Click += NSSpeaker_Click;
-                PART_NSSpeakerFC71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFC71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFC71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFC71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFC71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFC71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRL71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRL71.Click += NSSpeaker_Click;
-                PART_NSSpeakerRL71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRL71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRL71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRL71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRL71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRL71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRR71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRR71.Click += NSSpeaker_Click;
-                PART_NSSpeakerRR71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRR71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRR71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRR71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRR71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRR71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerSL71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerSL71.Click += NSSpeaker_Click;
-                PART_NSSpeakerSL71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerSL71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerSL71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerSL71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerSL71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerSL71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerSR71.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerSR71.Click += NSSpeaker_Click;
-                PART_NSSpeakerSR71.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerSR71.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerSR71.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerSR71.Click += NSSpeaker_Click;
+                    PART_NSSpeakerSR71.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerSR71.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFL51.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFL51.Click += NSSpeaker_Click;
-                PART_NSSpeakerFL51.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFL51.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFL51.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFL51.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFL51.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFL51.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFR51.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFR51.Click += NSSpeaker_Click;
-                PART_NSSpeakerFR51.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFR51.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFR51.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFR51.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFR51.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFR51.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFC51.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFC51.Click += NSSpeaker_Click;
-                PART_NSSpeakerFC51.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFC51.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFC51.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFC51.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFC51.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFC51.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRL51.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRL51.Click += NSSpeaker_Click;
-                PART_NSSpeakerRL51.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRL51.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRL51.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRL51.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRL51.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRL51.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRR51.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRR51.Click += NSSpeaker_Click;
-                PART_NSSpeakerRR51.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRR51.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRR51.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRR51.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRR51.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRR51.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFL40.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFL40.Click += NSSpeaker_Click;
-                PART_NSSpeakerFL40.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFL40.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFL40.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFL40.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFL40.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFL40.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFR40.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFR40.Click += NSSpeaker_Click;
-                PART_NSSpeakerFR40.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFR40.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFR40.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFR40.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFR40.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFR40.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRL40.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRL40.Click += NSSpeaker_Click;
-                PART_NSSpeakerRL40.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRL40.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRL40.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRL40.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRL40.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRL40.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerRR40.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerRR40.Click += NSSpeaker_Click;
-                PART_NSSpeakerRR40.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerRR40.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerRR40.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerRR40.Click += NSSpeaker_Click;
+                    PART_NSSpeakerRR40.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerRR40.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFL20.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFL20.Click += NSSpeaker_Click;
-                PART_NSSpeakerFL20.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFL20.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFL20.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFL20.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFL20.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFL20.PreviewMouseUp += NSSPeaker_MouseUp;
 
-                PART_NSSpeakerFR20.PreviewMouseMove += NSSpeaker_MouseMove;
-                PART_NSSpeakerFR20.Click += NSSpeaker_Click;
-                PART_NSSpeakerFR20.PreviewMouseDown += NSSPeaker_MouseDown;
-                PART_NSSpeakerFR20.PreviewMouseUp += NSSPeaker_MouseUp;
+                    PART_NSSpeakerFR20.PreviewMouseMove += NSSpeaker_MouseMove;
+                    PART_NSSpeakerFR20.Click += NSSpeaker_Click;
+                    PART_NSSpeakerFR20.PreviewMouseDown += NSSPeaker_MouseDown;
+                    PART_NSSpeakerFR20.PreviewMouseUp += NSSPeaker_MouseUp;
+
+                    IsSpeakerHandlersAdded = true;
+                }
 
 
                 // When no list was supplied, seven speakers are built, one per channel angle
@@ -368,11 +376,11 @@ namespace ZaldeNix
                 // A drag only starts if the button is still pressed 120 ms after the press.
                 // NSSPeaker_MouseUp clears IsDragging, so a quick click ends before IsMovable is
                 // set and before the looping sound starts.
+                speakerButton.IsDragging = true;
                 Thread delayedDrag = new Thread(new ThreadStart(() =>
                {
                    if (this != null)
                    {
-                       speakerButton.IsDragging = true;
                        Thread.Sleep(120);
                        // Setting IsMovable, changing the cursor and starting the audio all touch
                        // UI state. For that reason they are marshalled back to the dispatcher
@@ -627,13 +635,15 @@ namespace ZaldeNix
                 speakerButton.Speaker.NSAngle = RawAngle;
                 UpdateSpeakerAngle(speakerButton.Speaker);
                 // The mirrored partner gets the negated angle and is not clamped to its own
-                // limits. Only the 7.1 button names have partners. Any other button name reaches
-                // the default case and throws while Symmetry is on.
+                // limits. Each left button of a layout has its right partner and the reverse; the
+                // centre buttons have none. Any other button name reaches the default case and
+                // throws while Symmetry is on.
                 if (Symmetry == true)
                 {
                     switch (speakerButton.Name)
                     {
-                        case "PART_NSSpeakerFC":
+                        case "PART_NSSpeakerFC71":
+                        case "PART_NSSpeakerFC51":
                             break;
                         case "PART_NSSpeakerFL71":
                             PART_NSSpeakerFR71.Speaker.NSAngle = -RawAngle;
@@ -658,6 +668,46 @@ namespace ZaldeNix
                         case "PART_NSSpeakerSR71":
                             PART_NSSpeakerSL71.Speaker.NSAngle = -RawAngle;
                             UpdateSpeakerAngle(PART_NSSpeakerSL71.Speaker);
+                            break;
+                        case "PART_NSSpeakerFL51":
+                            PART_NSSpeakerFR51.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFR51.Speaker);
+                            break;
+                        case "PART_NSSpeakerFR51":
+                            PART_NSSpeakerFL51.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFL51.Speaker);
+                            break;
+                        case "PART_NSSpeakerRL51":
+                            PART_NSSpeakerRR51.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerRR51.Speaker);
+                            break;
+                        case "PART_NSSpeakerRR51":
+                            PART_NSSpeakerRL51.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerRL51.Speaker);
+                            break;
+                        case "PART_NSSpeakerFL40":
+                            PART_NSSpeakerFR40.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFR40.Speaker);
+                            break;
+                        case "PART_NSSpeakerFR40":
+                            PART_NSSpeakerFL40.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFL40.Speaker);
+                            break;
+                        case "PART_NSSpeakerRL40":
+                            PART_NSSpeakerRR40.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerRR40.Speaker);
+                            break;
+                        case "PART_NSSpeakerRR40":
+                            PART_NSSpeakerRL40.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerRL40.Speaker);
+                            break;
+                        case "PART_NSSpeakerFL20":
+                            PART_NSSpeakerFR20.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFR20.Speaker);
+                            break;
+                        case "PART_NSSpeakerFR20":
+                            PART_NSSpeakerFL20.Speaker.NSAngle = -RawAngle;
+                            UpdateSpeakerAngle(PART_NSSpeakerFL20.Speaker);
                             break;
                         default:
                             throw new Exception("Unknowed Speaker");
