@@ -52,6 +52,7 @@ namespace ZaldeNix
         public void Dispose()
         {
             Dispose(true);
+            GC.SuppressFinalize(this);
         }
         /// <summary>
         /// Stop comes before Uninit so that streams are halted before their devices are disposed.
@@ -91,7 +92,7 @@ namespace ZaldeNix
         {
             lock (this)
             {
-                if (_isInit)
+                if (_isInit || (playbackDevice != null) || (captureDevice != null))
                 {
                     DisposeDevices();
                     _isInit = false;
@@ -125,13 +126,14 @@ namespace ZaldeNix
                 }
                 else
                 {
-                    // The default microphone is looked up for the Communications role, while
-                    // default-change events are only acted on for the Multimedia role.
+                    // The default microphone is looked up for the Communications role, the role
+                    // whose default-change events move it.
                     _MMDeviceMic = mmDeviceEnum.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Communications);
                     bIsMMDeviceMicDefault = true;
                 }
                 _MMDeviceId = mmDeviceId;
                 _MMDeviceMicId = mmDeviceMicId;
+                mmDeviceEnum.Dispose();
             }
         }
 
@@ -297,14 +299,23 @@ namespace ZaldeNix
                             return;
                         }
 
-                        _MMDevice = _MMDeviceEnum.GetDefaultAudioEndpoint(flow, role);
+                        // With no default left the device is cleared; Reconfigure's own lookup of the
+                        // default then fails inside its try.
+                        try
+                        {
+                            _MMDevice = _MMDeviceEnum.GetDefaultAudioEndpoint(flow, role);
+                        }
+                        catch (COMException)
+                        {
+                            _MMDevice = null;
+                        }
                         Reconfigure();
 
                     }
                 });
                 rstThread.Start();
             }
-            if ((flow == DataFlow.Capture) && (role == Role.Multimedia))
+            if ((flow == DataFlow.Capture) && (role == Role.Communications))
             {
                 Thread rstThread = new Thread(() => {
                     lock (this)
@@ -316,7 +327,14 @@ namespace ZaldeNix
                             return;
                         }
 
-                        _MMDeviceMic = _MMDeviceEnum.GetDefaultAudioEndpoint(flow, role);
+                        try
+                        {
+                            _MMDeviceMic = _MMDeviceEnum.GetDefaultAudioEndpoint(flow, role);
+                        }
+                        catch (COMException)
+                        {
+                            _MMDeviceMic = null;
+                        }
                         Reconfigure();
                     }
                 });

@@ -36,27 +36,31 @@ namespace ZaldeNix
 
         #region event_handlers
         /// <summary>
-        /// Fires with a null selection when the list is cleared or deselected, and the cast result
-        /// is then dereferenced.
+        /// Fires with a null selection when the list is cleared or deselected; the selected device
+        /// then stays as it was.
         /// </summary>
         private void NSListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ObnenexSettingsDevice selectedDevice = (ObnenexSettingsDevice)PART_NSListBox.SelectedItem;
-            s_ObnenexSettingsDevices.SelectobnenexSettingsDevice(selectedDevice.m_iId);
+            if (selectedDevice != null)
+                s_ObnenexSettingsDevices.SelectobnenexSettingsDevice(selectedDevice.m_iId);
         }
         #endregion event_handlers
 
         #region overriden_methods
         /// <summary>
-        /// A COMException from subscribing or listing devices is only logged; the count may already
-        /// be raised and the list left without items.
+        /// A COMException from subscribing or listing devices is only logged; the count is raised
+        /// first, as Unloaded lowers it in any case, and the list may be left without items.
         /// </summary>
         private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // Unloaded clears the list box reference and a reload does not reapply the template.
+            if (PART_NSListBox == null)
+                PART_NSListBox = (ListBox)FindName("PART_NSListBox");
             try
             {
-                SubscribeToNSetting();
                 s_Instances++;
+                SubscribeToNSetting();
                 if(s_ObnenexSettingsDevices == null)
                     s_ObnenexSettingsDevices = new ObnenexSettingsDevicesList();
                 // Every loaded instance binds the same static list, so it holds the devices
@@ -74,13 +78,11 @@ namespace ZaldeNix
         {
             UnsubscribeFromNSetting();
             s_Instances--;
-            // The count is lowered even if Loaded failed before raising it, so it can reach zero
-            // while other controls still use the list.
+            // Loaded raised the count even if it failed, so it reaches zero with the last control.
             if (s_Instances == 0 && s_ObnenexSettingsDevices != null)
                 s_ObnenexSettingsDevices = null;
             PART_NSListBox.SelectionChanged -= NSListBox_SelectionChanged;
-            // The list box reference is cleared, so after Unloaded this control needs
-            // OnApplyTemplate to run again before being loaded a second time.
+            // The list box reference is cleared; Loaded looks it up again by name.
             PART_NSListBox = null;
         }
 

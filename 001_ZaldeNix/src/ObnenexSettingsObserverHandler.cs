@@ -52,8 +52,8 @@ namespace ZaldeNix
                     ObnenexSettingsBaseControl.s_NahimicSettings.SubscribeManaged(ref thisCopy);
                     m_bRegistered = true;
                 }
+                m_Observers.Add(observer);
             }
-            m_Observers.Add(observer);
         }
         public void Unsubscribe(IObnenexSettingsObserver observer)
         {
@@ -82,12 +82,15 @@ namespace ZaldeNix
 
             List<IObnenexSettingsObserver> listeningObservers = new List<IObnenexSettingsObserver>();
 
-            foreach (IObnenexSettingsObserver o in m_Observers)
+            lock (this)
             {
-                if (o.IsBlind == false)
+                foreach (IObnenexSettingsObserver o in m_Observers)
                 {
-                    listeningObservers.Add(o);
-                    o.IsMuted = true;
+                    if (o.IsBlind == false)
+                    {
+                        listeningObservers.Add(o);
+                        o.IsMuted = true;
+                    }
                 }
             }
 
@@ -120,12 +123,15 @@ namespace ZaldeNix
 
             List<IObnenexSettingsObserver> listeningObservers = new List<IObnenexSettingsObserver>();
             
-            foreach (IObnenexSettingsObserver o in m_Observers)
+            lock (this)
             {
-                if (o.IsBlind == false)
+                foreach (IObnenexSettingsObserver o in m_Observers)
                 {
-                    listeningObservers.Add(o);
-                    o.IsMuted = true;
+                    if (o.IsBlind == false)
+                    {
+                        listeningObservers.Add(o);
+                        o.IsMuted = true;
+                    }
                 }
             }
 

@@ -71,6 +71,8 @@ namespace ZaldeNix
             m_audioDevice = null;
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            // Loaded creates a new enumerator each time.
+            m_deviceEnum.Dispose();
         }
 
         /// <summary>
@@ -128,6 +130,7 @@ namespace ZaldeNix
                     {
                         m_audioDeviceVolume.OnVolumeNotification -= new AudioEndpointVolumeNotificationDelegate(Update);
                         m_audioDeviceVolume.Dispose();
+                        m_audioDeviceVolume = null;
                     }
 
                     this.IsEnabled = (m_audioDevice != null) && (m_audioDevice.State == DeviceState.Active);
@@ -140,6 +143,8 @@ namespace ZaldeNix
                         m_audioDeviceVolume.OnVolumeNotification += new AudioEndpointVolumeNotificationDelegate(Update);
                     }
                 }
+                else
+                    this.IsEnabled = false;
             }));
         }
 

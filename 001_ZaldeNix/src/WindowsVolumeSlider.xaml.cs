@@ -44,6 +44,8 @@ namespace ZaldeNix
             m_audioDevice = null;
             m_deviceEnum.UnregisterEndpointNotificationCallback(m_deviceNotification);
             m_deviceNotification = null;
+            // Loaded creates a new enumerator each time.
+            m_deviceEnum.Dispose();
         }
 
         /// <summary>
