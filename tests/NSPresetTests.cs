@@ -47,16 +47,17 @@ namespace NhTests
         }
 
         [Fact]
-        public void RenameFile_OntoAnExistingFile_MovesNothingAndPointsAtThatFile()
+        public void RenameFile_OntoAnExistingFile_KeepsItsOwnFileAndName()
         {
             File.WriteAllText(PathOf("Taken"), "kept");
             NSPreset preset = new NSPreset(PathOf("Old"));
             preset.Name = "Taken";
             preset.RenameFile();
 
-            Assert.True(File.Exists(PathOf("Old")));
+            Assert.Equal(EmptySettings, File.ReadAllText(PathOf("Old")));
             Assert.Equal("kept", File.ReadAllText(PathOf("Taken")));
-            Assert.Equal(PathOf("Taken"), preset.FileName);
+            Assert.Equal(PathOf("Old"), preset.FileName);
+            Assert.Equal("Old", preset.Name);
         }
     }
 }

@@ -59,13 +59,17 @@ namespace ZaldeNix
             if (File.Exists(FileName))
             {
                 string newFileName = directoryName + "/" + Name + ".nsx";
-                // If a file with the target name already exists, nothing is moved, but FileName
-                // still points at that existing file.
+                // If a file with the target name already exists, nothing is moved: the preset keeps
+                // its own file and takes back the name of that file.
                 if (File.Exists(newFileName) == false)
                 {
                     File.Move(FileName, newFileName);
+                    FileName = newFileName;
                 }
-                FileName = newFileName;
+                else
+                {
+                    Name = Path.GetFileNameWithoutExtension(FileName);
+                }
             }
 
         }

@@ -279,7 +279,8 @@ namespace ZaldeNix
         public void DeleteCurrentPreset()
         {
             NSPreset currPreset = CurrentPreset;
-            if (currPreset == null)
+            // Default presets are read-only and are never deleted.
+            if (currPreset == null || currPreset.IsDefault)
             {
                 return;
             }
@@ -312,7 +313,8 @@ namespace ZaldeNix
             currPreset.Name = sNewPresetName;
             currPreset.RenameFile();
             ResetPresetList();
-            // Stores the new name so CurrentPreset still finds the renamed preset.
+            // Stores the preset's name, the new one or the old one if the file was not moved, so
+            // CurrentPreset still finds the renamed preset.
             NS_SetCurrentPresetName(currPreset);
         }
 
@@ -413,7 +415,7 @@ namespace ZaldeNix
         public void SettingChanged(NahimicSettingsIPCLib.ENahimicSetting value)
         {
             // Only settings that are stored in presets mark the current preset as unsaved.
-            if (NSPresetSupportSettings.Contains(new NSPresetSupportEntry(){ NSetting = value}))
+            if (NSPresetSupportSettings != null && NSPresetSupportSettings.Contains(new NSPresetSupportEntry(){ NSetting = value}))
             {
                 NS_SetCurrentPresetSaveState(false);
             }

@@ -44,13 +44,13 @@ namespace ZaldeNix
 
 
         /// <summary>
-        /// Throws if nothing is selected, since SelectedItem is cast and dereferenced without a
-        /// null check. A default preset never gets its Save button changed here.
+        /// Does nothing if no row is selected. A default preset never gets its Save button changed
+        /// here.
         /// </summary>
         public void EnableSaveButton(bool state = true)
         {
             NSPreset preset = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
-            if (!preset.IsDefault)
+            if (preset != null && !preset.IsDefault)
             {
                 PART_NSSavePreset.IsEnabled = state;
             }
@@ -100,36 +100,39 @@ namespace ZaldeNix
         #region ObnenexSettingsBaseControl_methods
         
         /// <summary>
-        /// Column, ItemsSource and handler setup happens on every Loaded, so a control that is
-        /// unloaded and loaded again adds another Name column and attaches these handlers a second
-        /// time.
+        /// Column, ItemsSource and handler setup happens on the first Loaded only, so a control
+        /// that is unloaded and loaded again keeps its one Name column and attaches no handler
+        /// twice.
         /// </summary>
         private void ObnenexSettingsBaseControl_Loaded(object sender, RoutedEventArgs e)
         {
             SubscribeToNSetting();
 
-            PART_NSUserPrestDataGrid.AutoGenerateColumns = false;
-            DataGridTextColumn dataGridTextColumn0 = new DataGridTextColumn();
-            dataGridTextColumn0.Binding = new System.Windows.Data.Binding("Name");
-            PART_NSUserPrestDataGrid.Columns.Add(dataGridTextColumn0);
+            if (PART_NSUserPrestDataGrid.Columns.Count == 0)
+            {
+                PART_NSUserPrestDataGrid.AutoGenerateColumns = false;
+                DataGridTextColumn dataGridTextColumn0 = new DataGridTextColumn();
+                dataGridTextColumn0.Binding = new System.Windows.Data.Binding("Name");
+                PART_NSUserPrestDataGrid.Columns.Add(dataGridTextColumn0);
 
-            // The grid shows the manager's shared preset collection directly, so adds and deletes
-            // made by the manager appear without copying.
-            PART_NSUserPrestDataGrid.ItemsSource = ObnenexSettingsUserPresetManager.Instance.Presets;
-            PART_NSUserPrestDataGrid.CanUserAddRows = false;
-            PART_NSUserPrestDataGrid.CanUserDeleteRows = false;
-            PART_NSUserPrestDataGrid.PreviewKeyDown += new KeyEventHandler(OnKeyDown);
+                // The grid shows the manager's shared preset collection directly, so adds and
+                // deletes made by the manager appear without copying.
+                PART_NSUserPrestDataGrid.ItemsSource = ObnenexSettingsUserPresetManager.Instance.Presets;
+                PART_NSUserPrestDataGrid.CanUserAddRows = false;
+                PART_NSUserPrestDataGrid.CanUserDeleteRows = false;
+                PART_NSUserPrestDataGrid.PreviewKeyDown += new KeyEventHandler(OnKeyDown);
 
-            PART_NSUserPrestDataGrid.SelectionMode = DataGridSelectionMode.Single;
+                PART_NSUserPrestDataGrid.SelectionMode = DataGridSelectionMode.Single;
 
-            PART_NSUserPrestDataGrid.CanUserResizeColumns = false;
-            PART_NSUserPrestDataGrid.CanUserResizeRows = false;
-            PART_NSUserPrestDataGrid.CanUserReorderColumns = false;
-            PART_NSUserPrestDataGrid.CanUserSortColumns = false;
+                PART_NSUserPrestDataGrid.CanUserResizeColumns = false;
+                PART_NSUserPrestDataGrid.CanUserResizeRows = false;
+                PART_NSUserPrestDataGrid.CanUserReorderColumns = false;
+                PART_NSUserPrestDataGrid.CanUserSortColumns = false;
 
-            PART_NSUserPrestDataGrid.SelectionChanged += new SelectionChangedEventHandler(NSUserPrestListBox_SelectionChanged);
-            PART_NSUserPrestDataGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(PART_NSUserPrestDataGrid_CellEditEnding);
-            PART_NSUserPrestDataGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(PART_NSUserPrestDataGrid_BeginningEdit);
+                PART_NSUserPrestDataGrid.SelectionChanged += new SelectionChangedEventHandler(NSUserPrestListBox_SelectionChanged);
+                PART_NSUserPrestDataGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(PART_NSUserPrestDataGrid_CellEditEnding);
+                PART_NSUserPrestDataGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(PART_NSUserPrestDataGrid_BeginningEdit);
+            }
             // Runs last so the selection is synced only after ItemsSource is set; before that the
             // current preset could not be selected in the grid.
             UpdateCurrentPreset();
@@ -163,10 +166,13 @@ namespace ZaldeNix
         /// <summary>
         /// The edit is cancelled after renaming through the manager, so the grid never writes the
         /// text into the row itself and the manager stays the only place that changes a preset
-        /// name. Listeners get CurrentPreset, which assumes the edited row is the current one.
+        /// name. Listeners get CurrentPreset, which assumes the edited row is the current one. An
+        /// edit cancelled with Escape renames nothing.
         /// </summary>
         private void PART_NSUserPrestDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction != DataGridEditAction.Commit)
+                return;
             TextBox element = e.EditingElement as TextBox;
             ObnenexSettingsUserPresetManager.Instance.RenameCurrentPreset(element.Text);
             e.Cancel = true;
@@ -248,10 +254,9 @@ namespace ZaldeNix
         /// Don't do anything if the selected preset is Default
         public void SaveCurrentPreset()
         {
-            // Throws if no row is selected, because preset is dereferenced before SavePreset's
-            // null check.
+            // Does nothing if no row is selected.
             NSPreset preset = (NSPreset)PART_NSUserPrestDataGrid.SelectedItem;
-            if(preset.IsDefault == false)
+            if(preset != null && preset.IsDefault == false)
                 SavePreset(preset);
         }
 
@@ -393,13 +398,13 @@ namespace ZaldeNix
          */
         public void ImportNSPresetFromNSX(String nsxFilePath)
         {
-            // A name clash is resolved once by appending " Imported" and forcing the .nsx
-            // extension; File.Copy throws if that second name also exists, for example "a.nsx"
-            // becoming "a Imported.nsx".
+            // A name clash is resolved by appending " Imported" and forcing the .nsx extension,
+            // again until the name is free, for example "a.nsx" becoming "a Imported.nsx", then
+            // "a Imported Imported.nsx".
             String presetDirectory = ObnenexSettingsUserPresetManager.Instance.NSPresetDirectory;
             String fileName = presetDirectory + "/" + Path.GetFileName(nsxFilePath);
             //Rename preset is preset with same name already exists
-            if (File.Exists(fileName))
+            while (File.Exists(fileName))
             {
                 string presetName = Path.GetFileNameWithoutExtension(fileName);
                 presetName += " Imported";
