@@ -59,5 +59,17 @@ namespace NhTests
             Assert.Equal(PathOf("Old"), preset.FileName);
             Assert.Equal("Old", preset.Name);
         }
+
+        [Fact]
+        public void RenameFile_ToANameThatIsNoFileName_KeepsItsOwnFileAndName()
+        {
+            NSPreset preset = new NSPreset(PathOf("Old"));
+            preset.Name = "AC/DC";
+            preset.RenameFile();
+
+            Assert.Equal(EmptySettings, File.ReadAllText(PathOf("Old")));
+            Assert.Equal(PathOf("Old"), preset.FileName);
+            Assert.Equal("Old", preset.Name);
+        }
     }
 }

@@ -59,9 +59,10 @@ namespace ZaldeNix
             if (File.Exists(FileName))
             {
                 string newFileName = directoryName + "/" + Name + ".nsx";
-                // If a file with the target name already exists, nothing is moved: the preset keeps
-                // its own file and takes back the name of that file.
-                if (File.Exists(newFileName) == false)
+                // If a file with the target name already exists, or the name can't be a file name
+                // (such as "AC/DC"), nothing is moved: the preset keeps its own file and takes back
+                // the name of that file.
+                if (File.Exists(newFileName) == false && Name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 {
                     File.Move(FileName, newFileName);
                     FileName = newFileName;

@@ -355,8 +355,9 @@ namespace ZaldeNix
             ReleaseNahimicSettings();
             if (bModified)
                 System.Console.WriteLine("preset is saved");
-            // Save is enabled only for a current, non-default preset whose modified flag is false;
-            // with no current preset it is always disabled.
+            // eNSI_IsPresetModified is the preset's saved flag (NSETTING_UseCurrentPresetSaved), so
+            // Save is enabled only for a current, non-default preset that is not saved; with no
+            // current preset it is always disabled.
             Boolean isSaveButtonEnabled = true;
             if (preset != null)
             {
