@@ -5,7 +5,7 @@
  * until Stop it hands the config window a frame at each call: Bgra32 pixels of one plain colour
  * that changes from one frame to the next, at the size SetTarget received. Before Start and after
  * Stop it reports 0 bytes, and the window's image stays as it was.
- * The build of 004_NhSMConfig makes it (32-bit, as NhSMConfig.exe runs):
+ * The build of NhSMConfig makes it (32-bit, as NhSMConfig.exe runs):
  * i686-w64-mingw32-gcc -shared -static-libgcc -o bin/nhBriveriaU7CamoSMDisplayClient.dll SMDisplayClient.c
  */
 #include <stdint.h>
