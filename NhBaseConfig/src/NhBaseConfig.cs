@@ -48,7 +48,7 @@ namespace NhBaseConfig
         /// </summary>
         public static String GetUserFolder()
         {
-            return (string)(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + SolroRix.ProductAssembliesInfos.g_sAssemblyProduct + SolroRix.ProductAssembliesInfos.g_sAssemblyVersion);
+            return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + SolroRix.ProductAssembliesInfos.g_sAssemblyProduct + SolroRix.ProductAssembliesInfos.g_sAssemblyVersion;
         }
 
         public static void ComExceptionLoger(String exp)
@@ -70,9 +70,7 @@ namespace NhBaseConfig
         {
             ResourceDictionary resources = new ResourceDictionary();
 
-            String URITemplates = "pack://application:,,,/" + assemblyName + ";component/" + xamlResourceFile;
-
-            Uri uri = new Uri(URITemplates);
+            Uri uri = new Uri("pack://application:,,,/" + assemblyName + ";component/" + xamlResourceFile);
             resources.Source = uri;
 
             Application.Current.Resources.MergedDictionaries.Add(resources);
@@ -156,8 +154,7 @@ namespace NhBaseConfig
                     break;
             }
 
-            String URITemplate = "Localization\\" + sLocXAML + "\\LocalizationDictionary." + sLocXAML + ".xaml";
-            return (URITemplate);
+            return "Localization\\" + sLocXAML + "\\LocalizationDictionary." + sLocXAML + ".xaml";
         }
 
 

@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Windows;
 using System.Runtime.InteropServices;
 
@@ -33,10 +32,9 @@ namespace NhBaseConfig
         /// </summary>
         private static bool EvalWindow(IntPtr hWnd, IntPtr lParam)
         {
-            StringBuilder sbWindowClass = new StringBuilder(SolroRix.ProductAssembliesInfos.g_sNhUILauncherWindowClass);
             string sWindowClassName = Win32API.GetWindowClass(hWnd);
 
-            if (sWindowClassName == sbWindowClass.ToString())
+            if (sWindowClassName == SolroRix.ProductAssembliesInfos.g_sNhUILauncherWindowClass)
             {
                 currentWnd = hWnd;
                 return (false);
@@ -116,7 +114,7 @@ namespace NhBaseConfig
 
         public static void SetSize(float size)
         {
-            IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc((float)size);
+            IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc(size);
             Win32API.COPYDATASTRUCT cds;
             cds.dwData = (IntPtr)ENhLauncherCommand.kNhL_SetSMSize;
             cds.lpData = preAllocatedBuffer;
