@@ -14,10 +14,10 @@ namespace NhBaseConfig
         /// Handle of the launcher window. It is found by class name on the first send and then kept
         /// for all later sends. Zero means it has not been found yet.
         /// </summary>
-        static IntPtr currentWnd = System.IntPtr.Zero;
+        static IntPtr launcherWnd = System.IntPtr.Zero;
 
         /// <summary>
-        /// Stops at the first top-level window whose class matches. If none matches, currentWnd
+        /// Stops at the first top-level window whose class matches. If none matches, launcherWnd
         /// stays zero and the next send searches again.
         /// </summary>
         private static void FindNhLauncher()
@@ -36,7 +36,7 @@ namespace NhBaseConfig
 
             if (sWindowClassName == SolroRix.ProductAssembliesInfos.g_sNhUILauncherWindowClass)
             {
-                currentWnd = hWnd;
+                launcherWnd = hWnd;
                 return (false);
             }
             return (true);
@@ -469,7 +469,7 @@ namespace NhBaseConfig
         private static void SendCopyData(Win32API.COPYDATASTRUCT cds)
         {
             // The window is looked up lazily, only while no handle is cached.
-            if (currentWnd == System.IntPtr.Zero)
+            if (launcherWnd == System.IntPtr.Zero)
             {
                 FindNhLauncher();
             }
@@ -477,14 +477,14 @@ namespace NhBaseConfig
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc(cds);
             Marshal.StructureToPtr(cds, preAllocatedBuffer, false);
 
-            Win32API.SendMessage(currentWnd, Win32API.WM_COPYDATA, IntPtr.Zero, preAllocatedBuffer);
+            Win32API.SendMessage(launcherWnd, Win32API.WM_COPYDATA, IntPtr.Zero, preAllocatedBuffer);
             Win32API.IntPtrFree(preAllocatedBuffer);
             preAllocatedBuffer = System.IntPtr.Zero;
         }
 
         private static void PostCopyData(Win32API.COPYDATASTRUCT cds)
         {
-            if (currentWnd == System.IntPtr.Zero)
+            if (launcherWnd == System.IntPtr.Zero)
             {
                 FindNhLauncher();
             }
@@ -492,7 +492,7 @@ namespace NhBaseConfig
             IntPtr preAllocatedBuffer = Win32API.IntPtrAlloc(cds);
             Marshal.StructureToPtr(cds, preAllocatedBuffer, false);
 
-            Win32API.PostMessage(currentWnd, Win32API.WM_COPYDATA, IntPtr.Zero, preAllocatedBuffer);
+            Win32API.PostMessage(launcherWnd, Win32API.WM_COPYDATA, IntPtr.Zero, preAllocatedBuffer);
             Win32API.IntPtrFree(preAllocatedBuffer);
             preAllocatedBuffer = System.IntPtr.Zero;
         }

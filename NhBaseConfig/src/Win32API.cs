@@ -101,9 +101,9 @@ namespace NhBaseConfig
         /// </summary>
         public static IntPtr IntPtrAlloc<T>(T param)
         {
-            var IntPrtr = Marshal.AllocHGlobal(Marshal.SizeOf(param));
-            Marshal.StructureToPtr(param, IntPrtr, false);
-            return IntPrtr;
+            var buffer = Marshal.AllocHGlobal(Marshal.SizeOf(param));
+            Marshal.StructureToPtr(param, buffer, false);
+            return buffer;
         }
 
         /// <summary>
