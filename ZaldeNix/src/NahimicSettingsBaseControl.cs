@@ -29,14 +29,14 @@ namespace ZaldeNix
         }
 
         public bool IsAcceptAllSettings { get; protected set; }
-        public bool IsAcceptUpdateSreamListChange { get; protected set; }
+        public bool IsAcceptUpdateStreamListChange { get; protected set; }
 
         public NahimicSettingsBaseControl()
         {
             IsBlind = false;
             IsMuted = false;
             IsAcceptAllSettings = false;
-            IsAcceptUpdateSreamListChange = false;
+            IsAcceptUpdateStreamListChange = false;
         }
 
         ~NahimicSettingsBaseControl()
@@ -92,7 +92,7 @@ namespace ZaldeNix
             {
                 lock (this)
                 {
-                    if (!IsBlind && IsAcceptUpdateSreamListChange)
+                    if (!IsBlind && IsAcceptUpdateStreamListChange)
                     {
                         NotifyStreamListChange();
                     }

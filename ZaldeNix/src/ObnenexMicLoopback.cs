@@ -17,7 +17,7 @@ namespace ZaldeNix
         IWavePlayer playbackDevice;
         IWaveIn captureDevice;
         public event EventHandler LoopbackStopped;
-        public event EventHandler LoppbackStarted;
+        public event EventHandler LoopbackStarted;
 
         String _MMDeviceMicId;
         MMDevice _MMDeviceMic;
@@ -198,8 +198,8 @@ namespace ZaldeNix
                     playbackDevice.Play();
                     _isPlaying = true;
 
-                    if (LoppbackStarted != null)
-                        LoppbackStarted(this, null);
+                    if (LoopbackStarted != null)
+                        LoopbackStarted(this, null);
                 }
             }
 

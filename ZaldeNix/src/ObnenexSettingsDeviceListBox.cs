@@ -43,7 +43,7 @@ namespace ZaldeNix
         {
             ObnenexSettingsDevice selectedDevice = (ObnenexSettingsDevice)PART_NSListBox.SelectedItem;
             if (selectedDevice != null)
-                s_ObnenexSettingsDevices.SelectobnenexSettingsDevice(selectedDevice.m_iId);
+                s_ObnenexSettingsDevices.SelectObnenexSettingsDevice(selectedDevice.m_iId);
         }
         #endregion event_handlers
 
@@ -138,7 +138,7 @@ namespace ZaldeNix
     public class ObnenexSettingsDevicesList : List<ObnenexSettingsDevice>
     {
         /// <summary>Selected deivce for the settings COM object.</summary>
-        public ObnenexSettingsDevice m_SelectedObnenexSettignsDevice { get; private set; }
+        public ObnenexSettingsDevice m_SelectedObnenexSettingsDevice { get; private set; }
 
         /// <summary>
         /// Device ids are the positions 0 to count minus one reported by the settings object; a
@@ -156,14 +156,14 @@ namespace ZaldeNix
             }
         }
 
-        public void SelectobnenexSettingsDevice(int iId)
+        public void SelectObnenexSettingsDevice(int iId)
         {
             try
             {
                 // The id goes to COM first; if that throws, the stored selection stays unchanged.
                 // Find returns null for an id not in the list.
                 ObnenexSettingsBaseControl.s_NahimicSettings.SetObnenexDeviceId(iId);
-                m_SelectedObnenexSettignsDevice = this.Find((ObnenexSettingsDevice item) => { return item.m_iId == iId; });
+                m_SelectedObnenexSettingsDevice = this.Find((ObnenexSettingsDevice item) => { return item.m_iId == iId; });
             }
             catch (COMException ee)
             {
