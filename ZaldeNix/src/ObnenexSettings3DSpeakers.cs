@@ -365,7 +365,7 @@ namespace ZaldeNix
 
         }
 
-        private static int tickCount = 0;
+        private static int s_MouseDownTickCount = 0;
 
         void NSSPeaker_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -402,7 +402,7 @@ namespace ZaldeNix
             // The press time is recorded even when dragging is off. NSSpeaker_Click compares
             // against it. The field is static, so every instance of this control shares the last
             // press time.
-            tickCount = System.Environment.TickCount;
+            s_MouseDownTickCount = System.Environment.TickCount;
         }
 
         void NSSPeaker_MouseUp(object sender, MouseButtonEventArgs e)
@@ -426,11 +426,11 @@ namespace ZaldeNix
             // The click is marked handled before the timing check. As a result, a click rejected
             // as a drag still does not bubble further.
             e.Handled = true;
-            int tickCountDiff = System.Environment.TickCount;
+            int clickTickCount = System.Environment.TickCount;
             // A click only plays the test sound if it arrives within 400 ms of the last mouse
             // down. A longer press counts as a drag and produces no sound. Environment.TickCount
             // wraps, but the int subtraction still gives the correct elapsed time across a wrap.
-            if (tickCountDiff - tickCount > 400)
+            if (clickTickCount - s_MouseDownTickCount > 400)
             {
                 return;
             }
@@ -451,11 +451,11 @@ namespace ZaldeNix
         void UpdateSpeakerAngle(NSSpeaker speaker)
         {
             // Obnenex angles must not be changed
-            double angleB = speaker.NSAngle;
+            double angle = speaker.NSAngle;
             // The setting is written from the unflipped radian value before anything is negated.
             // Notify and the Loaded handler read it back as degrees and convert it again, so the
             // stored sign must stay in this convention.
-            speaker.SetSpeakerAngleSetting(angleB);
+            speaker.SetSpeakerAngleSetting(angle);
 
             // Screen placement has to match ComputeMouseAngle. The angle is negated and then
             // shifted by -π/2, so NSAngle 0 becomes -π/2, with cos 0 and sin -1: the button sits
@@ -464,13 +464,13 @@ namespace ZaldeNix
             ObnenexSettingsSpeakerButton speakerButton = speaker.NSSpeakerButton;
 
             // After the special Obnenex's angles are set, we can compute animation angle
-            angleB = -angleB;
+            angle = -angle;
 
             //Make speakers animate in the right spinning order
-            angleB -= Math.PI / 2;
+            angle -= Math.PI / 2;
 
             //convert radians to degree for RotateTransform
-            double angleDeg = angleB * 180 / Math.PI;
+            double angleDeg = angle * 180 / Math.PI;
 
             //change layout orientation
             speakerButton.LayoutTransform = new RotateTransform(angleDeg + 180, 0, 0);
@@ -478,7 +478,7 @@ namespace ZaldeNix
 
 
             //find the delta in X and Y (according to the speaker angle) to the virtual bounding canvas center
-            Point cartesianPosition = new Point(canvasCenter.X + NSSpeakersRadius * Math.Cos(angleB), canvasCenter.Y + NSSpeakersRadius * Math.Sin(angleB));
+            Point cartesianPosition = new Point(canvasCenter.X + NSSpeakersRadius * Math.Cos(angle), canvasCenter.Y + NSSpeakersRadius * Math.Sin(angle));
             // The button's centre is placed on the circle by subtracting half of its actual size.
             // Before the first layout pass ActualWidth and ActualHeight are 0, so the top-left
             // corner lands on the circle instead.
@@ -751,14 +751,13 @@ namespace ZaldeNix
             base.OnApplyTemplate();
             // This flag stops the Loaded handler from applying the template again.
             IsTemplateApplied = true;
-            Canvas Canvas = base.GetTemplateChild("PART_NS3DCanvas") as Canvas;
-            if (Canvas != null)
+            Canvas canvas = base.GetTemplateChild("PART_NS3DCanvas") as Canvas;
+            if (canvas != null)
             {
                 // When the template provides no part with this name, the field generated from the
                 // XAML is kept. The same holds for each button below.
-                PART_NS3DCanvas = Canvas;
+                PART_NS3DCanvas = canvas;
             }
-            Canvas = null;
             //7.1 speakers
             ObnenexSettingsSpeakerButton speakerButton = base.GetTemplateChild("PART_NSSpeakerFL71") as ObnenexSettingsSpeakerButton;
             if (speakerButton != null)
@@ -853,8 +852,6 @@ namespace ZaldeNix
             {
                 PART_NSSpeakerFR20 = speakerButton;
             }
-
-            speakerButton = null;
         }
     }
 }
