@@ -111,9 +111,9 @@ namespace ZaldeNix
             if (PART_NSUserPrestDataGrid.Columns.Count == 0)
             {
                 PART_NSUserPrestDataGrid.AutoGenerateColumns = false;
-                DataGridTextColumn dataGridTextColumn0 = new DataGridTextColumn();
-                dataGridTextColumn0.Binding = new System.Windows.Data.Binding("Name");
-                PART_NSUserPrestDataGrid.Columns.Add(dataGridTextColumn0);
+                DataGridTextColumn nameColumn = new DataGridTextColumn();
+                nameColumn.Binding = new System.Windows.Data.Binding("Name");
+                PART_NSUserPrestDataGrid.Columns.Add(nameColumn);
 
                 // The grid shows the manager's shared preset collection directly, so adds and
                 // deletes made by the manager appear without copying.
@@ -129,7 +129,7 @@ namespace ZaldeNix
                 PART_NSUserPrestDataGrid.CanUserReorderColumns = false;
                 PART_NSUserPrestDataGrid.CanUserSortColumns = false;
 
-                PART_NSUserPrestDataGrid.SelectionChanged += new SelectionChangedEventHandler(NSUserPrestListBox_SelectionChanged);
+                PART_NSUserPrestDataGrid.SelectionChanged += new SelectionChangedEventHandler(PART_NSUserPrestDataGrid_SelectionChanged);
                 PART_NSUserPrestDataGrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(PART_NSUserPrestDataGrid_CellEditEnding);
                 PART_NSUserPrestDataGrid.BeginningEdit += new EventHandler<DataGridBeginningEditEventArgs>(PART_NSUserPrestDataGrid_BeginningEdit);
             }
@@ -189,7 +189,7 @@ namespace ZaldeNix
         /// External SelectionChanged listeners run first and can set e.Handled to stop the preset
         /// from being selected in the manager.
         /// </summary>
-        private void NSUserPrestListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void PART_NSUserPrestDataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (SelectionChanged != null)
             {
@@ -350,10 +350,10 @@ namespace ZaldeNix
         {
             NSPreset preset = ObnenexSettingsUserPresetManager.Instance.CurrentPreset;
             UseNahimicSettings();
-            bool bModified = false;
-            s_NahimicSettings.GetBoolSetting(EObnenexSetting.eNSI_IsPresetModified, out bModified);
+            bool bSaved = false;
+            s_NahimicSettings.GetBoolSetting(EObnenexSetting.eNSI_IsPresetModified, out bSaved);
             ReleaseNahimicSettings();
-            if (bModified)
+            if (bSaved)
                 System.Console.WriteLine("preset is saved");
             // eNSI_IsPresetModified is the preset's saved flag (NSETTING_UseCurrentPresetSaved), so
             // Save is enabled only for a current, non-default preset that is not saved; with no
@@ -362,7 +362,7 @@ namespace ZaldeNix
             if (preset != null)
             {
                 isSaveButtonEnabled &= !preset.IsDefault;
-                isSaveButtonEnabled &= !bModified;
+                isSaveButtonEnabled &= !bSaved;
             }
             else
             {
