@@ -9,11 +9,11 @@ namespace ZaldeNix
     /// </summary>
     public class MMDeviceMuteNotification : IMMNotificationClient
     {
-        private IMMDeviceControl windowsVolumeCheckbox;
+        private IMMDeviceControl deviceControl;
 
-        public MMDeviceMuteNotification(IMMDeviceControl windowsVolumeCheckbox)
+        public MMDeviceMuteNotification(IMMDeviceControl deviceControl)
         {
-            this.windowsVolumeCheckbox = windowsVolumeCheckbox;
+            this.deviceControl = deviceControl;
         }
         
         /// <summary>
@@ -21,7 +21,7 @@ namespace ZaldeNix
         /// </summary>
         public void OnDefaultDeviceChanged(DataFlow flow, Role role, string defaultDeviceId)
         {
-            this.windowsVolumeCheckbox.updateAudioDevice();
+            this.deviceControl.updateAudioDevice();
         }
         
         public void OnDeviceAdded(string pwstrDeviceId)
@@ -36,7 +36,7 @@ namespace ZaldeNix
 
         public void OnDeviceStateChanged(string deviceId, DeviceState newState)
         {
-            this.windowsVolumeCheckbox.updateAudioDevice();
+            this.deviceControl.updateAudioDevice();
         }
 
         public void OnPropertyValueChanged(string pwstrDeviceId, PropertyKey key)
