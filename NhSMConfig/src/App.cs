@@ -306,12 +306,12 @@ namespace NhSMConfig
                         {
                             CultureInfo ci = new CultureInfo("en-US");
                             // Same parsing as /position; the opacity is stored without clamping.
-                            double x = double.Parse(newOpacity, System.Globalization.NumberStyles.Any, ci);
+                            double opacity = double.Parse(newOpacity, System.Globalization.NumberStyles.Any, ci);
 
                             Parameters param = DeserializeFromXML();
                             if (param != null)
                             {
-                                param.Opacity = x;
+                                param.Opacity = opacity;
                             }
                             SerializeToXML(param);
                         }
@@ -343,12 +343,12 @@ namespace NhSMConfig
                             CultureInfo ci = new CultureInfo("en-US");
                             // Same parsing as /position; the size is narrowed to float and stored
                             // unchecked.
-                            float x = float.Parse(newSize, System.Globalization.NumberStyles.Any, ci);
+                            float size = float.Parse(newSize, System.Globalization.NumberStyles.Any, ci);
 
                             Parameters param = DeserializeFromXML();
                             if (param != null)
                             {
-                                param.Size = x;
+                                param.Size = size;
                             }
                             SerializeToXML(param);
                         }
@@ -423,9 +423,9 @@ namespace NhSMConfig
                 // Runs on every path, including those that already called Shutdown, because
                 // Shutdown does not leave this method.
                 string configModuleName = @"nhBriveriaU7Camo";
-                string resourcesDirectory = configModuleName + "BaseConfig";
-                NhBaseConfig.NhBaseConfig.LoadResources(resourcesDirectory, "BRIVERIATheme.xaml");
-                NhBaseConfig.NhBaseConfig.LoadResources(resourcesDirectory, "BaseUIResources.xaml");
+                string baseConfigAssemblyName = configModuleName + "BaseConfig";
+                NhBaseConfig.NhBaseConfig.LoadResources(baseConfigAssemblyName, "BRIVERIATheme.xaml");
+                NhBaseConfig.NhBaseConfig.LoadResources(baseConfigAssemblyName, "BaseUIResources.xaml");
                 NhBaseConfig.ELanguage currentLanguage = NhBaseConfig.NhLauncher.GetCurrentLanguage();
                 NhBaseConfig.NhBaseConfig.SetLanguageResourceDictionary(currentLanguage);
 
