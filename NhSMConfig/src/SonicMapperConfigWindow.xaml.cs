@@ -97,7 +97,7 @@ namespace NhSMConfig
         /// </summary>
         public SonicMapperConfigWindow()
         {
-            // Software mode soic,a
+            // Software rendering mode
             System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
 
             // Initialize component
@@ -182,21 +182,13 @@ namespace NhSMConfig
                 this.ShowActivated = true;
                 this.Visibility = System.Windows.Visibility.Visible;
 
-                Application app = App.Current;
-                SonicMapperConfigWindow mainWindow = (SonicMapperConfigWindow)app.MainWindow;
                 SonicMapperDisplay.SMDisplayInit();
-                var border = (HwndSource)PresentationSource.FromVisual(this.SonicMapperDisplayImage);
-                var borderedHost = (HwndSource)PresentationSource.FromVisual(this.SonicMapperDisplayBorder);
+                var imageHost = (HwndSource)PresentationSource.FromVisual(this.SonicMapperDisplayImage);
                 // The native display draws into the image's host window handle and is sized to the
                 // image's laid-out size. Layout has already run by Loaded, so ActualWidth and
                 // ActualHeight are valid here.
-                SonicMapperDisplay.SMDisplaySetTarget(border.Handle, IntPtr.Zero, (int)this.SonicMapperDisplayImage.ActualWidth, (int)this.SonicMapperDisplayImage.ActualHeight);
+                SonicMapperDisplay.SMDisplaySetTarget(imageHost.Handle, IntPtr.Zero, (int)this.SonicMapperDisplayImage.ActualWidth, (int)this.SonicMapperDisplayImage.ActualHeight);
                 SonicMapperDisplay.SMDisplayStart();
-				List<System.Windows.Media.Color> colors = new List<System.Windows.Media.Color>()
-				{
-				  System.Windows.Media.Colors.Red, System.Windows.Media.Colors.Blue, System.Windows.Media.Colors.Green
-				};
-				BitmapPalette myPalette = new BitmapPalette(colors);
 				// The bitmap is 32 bits per pixel (Bgra32) at the border's size, which is 300x300
 				// from the XAML. Frames fetched by the timer are copied into it.
 				_smDisplayImage = new WriteableBitmap((int)this.SonicMapperDisplayBorder.ActualWidth, (int)this.SonicMapperDisplayBorder.ActualHeight, 96, 96, PixelFormats.Bgra32, null);
