@@ -430,9 +430,9 @@ namespace NhSMConfig
                                 {
                                     if (!HasData(dataStruct, sizeof(int)))
                                         break;
-                                    int ptr = System.Runtime.InteropServices.Marshal.ReadInt32(dataStruct.lpData);
+                                    int payload = System.Runtime.InteropServices.Marshal.ReadInt32(dataStruct.lpData);
                                     // Any non-zero int means on and zero means off.
-                                    Boolean audioFilteringCheckValue = (ptr == 0) ? false : true;
+                                    Boolean audioFilteringCheckValue = (payload == 0) ? false : true;
                                     // Each filtering command acquires the Nahimic settings, writes
                                     // one boolean, and releases them again. This keeps the acquire
                                     // and release calls paired for every command.
@@ -444,8 +444,8 @@ namespace NhSMConfig
                                 {
                                     if (!HasData(dataStruct, sizeof(int)))
                                         break;
-                                    uint ptr = (uint)System.Runtime.InteropServices.Marshal.ReadInt32(dataStruct.lpData);
-                                    Boolean activateAudioFilteringCheckValue = (ptr == 0) ? false : true;
+                                    int payload = System.Runtime.InteropServices.Marshal.ReadInt32(dataStruct.lpData);
+                                    Boolean activateAudioFilteringCheckValue = (payload == 0) ? false : true;
                                     ZaldeNix.NahimicSettingsBaseControl.UseNahimicSettings();
                                     ZaldeNix.NahimicSettingsBaseControl.s_NahimicSettings.SetBoolSetting(NahimicSettingsIPCLib.ENahimicSetting.ENS_AUDIO_FILTERING_ACTIVATE, activateAudioFilteringCheckValue);
                                     ZaldeNix.NahimicSettingsBaseControl.ReleaseNahimicSettings();
@@ -462,21 +462,21 @@ namespace NhSMConfig
                                     // cbData = 20 gives 10 characters. The clamp keeps the value
                                     // within int range.
                                     int maxChars = (int)Math.Min((long)dataStruct.cbData / sizeof(char), (long)Int32.MaxValue);
-                                    string apCmd = System.Runtime.InteropServices.Marshal.PtrToStringUni(dataStruct.lpData, maxChars);
+                                    string gameName = System.Runtime.InteropServices.Marshal.PtrToStringUni(dataStruct.lpData, maxChars);
                                     // The sender may or may not include the terminating NUL within
                                     // cbData. The text is cut at the first NUL so the game key
                                     // handed to AddGame carries no trailing zero characters.
-                                    int terminator = apCmd.IndexOf('\0');
+                                    int terminator = gameName.IndexOf('\0');
                                     if (terminator >= 0)
-                                        apCmd = apCmd.Substring(0, terminator);
+                                        gameName = gameName.Substring(0, terminator);
                                     if (nhConfigWindow.appParameters != null && nhConfigWindow.appParameters.GamesManager != null)
                                     {
-                                        Game game = nhConfigWindow.appParameters.GamesManager.AddGame(apCmd);
+                                        Game game = nhConfigWindow.appParameters.GamesManager.AddGame(gameName);
                                         // The active preset follows a detected game only when that
                                         // game is linked to a preset (PresetID >= 0) and
                                         // application detection is switched on. Otherwise the game
                                         // is still recorded, but the selection stays as it is.
-                                        if (game != null && game.PresetID >= 0 && game != null && nhConfigWindow.appParameters.GameDetectionActivated)
+                                        if (game != null && game.PresetID >= 0 && nhConfigWindow.appParameters.GameDetectionActivated)
                                         {
                                             nhConfigWindow.appParameters.ActivePresetID = game.PresetID;
                                             nhConfigWindow.UpdatePresetDisplay();
@@ -495,18 +495,18 @@ namespace NhSMConfig
                                     // that window so its own controls stay in step. Otherwise only
                                     // the stored parameter changes.
                                     if (nhConfigWindow.IsAdvancedWindowOpened() == true)
-                                        nhConfigWindow.SetOpacity((double)opacity);
+                                        nhConfigWindow.SetOpacity(opacity);
                                     else
-                                        nhConfigWindow.appParameters.Opacity = (double)opacity;
+                                        nhConfigWindow.appParameters.Opacity = opacity;
                                 }break;
                             case NhBaseConfig.ENhLauncherCommand.ENH_CMD_SWITCH_POSITION:
                                 {
-                                    float[] tmp = new float[2];
-                                    if (!HasData(dataStruct, tmp.Length * sizeof(float)))
+                                    float[] xy = new float[2];
+                                    if (!HasData(dataStruct, xy.Length * sizeof(float)))
                                         break;
                                     // Payload is two floats, X then Y, which is 8 bytes in all.
-                                    System.Runtime.InteropServices.Marshal.Copy(dataStruct.lpData, tmp, 0, tmp.Length);
-                                    Point newPos = new Point((double)tmp[0], (double)tmp[1]);
+                                    System.Runtime.InteropServices.Marshal.Copy(dataStruct.lpData, xy, 0, xy.Length);
+                                    Point newPos = new Point(xy[0], xy[1]);
                                     nhConfigWindow.appParameters.Position = newPos;
 
                                     if (nhConfigWindow._advanceWindow != null)
