@@ -998,9 +998,9 @@ namespace NhSMConfig
 	/// </summary>
 	private void ColorPanel_Checked(object sender, RoutedEventArgs e)
 	{
-		RadioButton myRadioButton = (RadioButton)sender;
-		string myColor = myRadioButton.Name;
-		switch(myColor)
+		RadioButton colorButton = (RadioButton)sender;
+		string buttonName = colorButton.Name;
+		switch(buttonName)
 		{
 			case "Color1RadioButton":
 				_barRGBColor = RGBColor1;
