@@ -248,7 +248,7 @@ namespace NhMainConfig
         {
             switch (msg)
             {
-                case 0x004A: // WM_COPYDATA
+                case Win32API.WM_COPYDATA:
                     {
                         Win32API.COPYDATASTRUCT cds = new Win32API.COPYDATASTRUCT();
                         cds = (Win32API.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Win32API.COPYDATASTRUCT));
