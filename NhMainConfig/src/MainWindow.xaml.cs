@@ -16,6 +16,7 @@ using DolbyHomeTheaterCOMDllLib;
 using CMediaDriverAPICOMDllLib;
 using AudioDeviceManagerLib;
 using NhBaseConfig;
+using SolroRix;
 
 namespace NhMainConfig
 {
@@ -299,7 +300,7 @@ namespace NhMainConfig
 
             // The match ignores case and looks for the fixed filter-path substring anywhere in the
             // path. A null device or null path is rejected.
-            if (audioDevice.FilterName.ToLower().Contains("usb#vid_1043&pid_85c1&mi_00".ToLower()))
+            if (audioDevice.FilterName.ToLower().Contains(Device.g_sPhysicalHWID.ToLower()))
                 return true;
             return false;
         }
@@ -309,7 +310,7 @@ namespace NhMainConfig
             if (audioDevice == null || audioDevice.FilterName == null)
                 return false;
             
-            if (audioDevice.FilterName.ToLower().Contains("usb#vid_1043&pid_85c1&mi_00".ToLower()))
+            if (audioDevice.FilterName.ToLower().Contains(Device.g_sPhysicalHWID.ToLower()))
                 return true;
 
             return false;
@@ -676,7 +677,7 @@ namespace NhMainConfig
                     string wdmName;
                     // The hardware gain is read from the headphone topology filter of the device
                     // whose path contains the fixed filter-path substring.
-                    audioDeviceManager.GetFilterPath("hpout00topo", "usb#vid_1043&pid_85c1&mi_00", out wdmName);
+                    audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
 
                     CMediaDriverAPICOM api = new CMediaDriverAPICOMClass();
                     api.GetHardwareGainDB(wdmName, out nGainDB);
@@ -770,7 +771,7 @@ namespace NhMainConfig
             CMediaDriverAPICOM api = new CMediaDriverAPICOMClass();
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
-            audioDeviceManager.GetFilterPath("hpout00topo", "usb#vid_1043&pid_85c1&mi_00", out wdmName);
+            audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
             api.SetHardwareGainDB(wdmName, -12);
 
             // IsCheckable toggles the clicked item, so clicking the already-checked entry would
@@ -785,7 +786,7 @@ namespace NhMainConfig
             CMediaDriverAPICOM api = new CMediaDriverAPICOMClass();
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
-            audioDeviceManager.GetFilterPath("hpout00topo", "usb#vid_1043&pid_85c1&mi_00", out wdmName);
+            audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
             api.SetHardwareGainDB(wdmName, -6);
 
             MenuItemOutputHighImpedance.IsChecked = false;
@@ -798,7 +799,7 @@ namespace NhMainConfig
             CMediaDriverAPICOM api = new CMediaDriverAPICOMClass();
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
-            audioDeviceManager.GetFilterPath("hpout00topo", "usb#vid_1043&pid_85c1&mi_00", out wdmName);
+            audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
             api.SetHardwareGainDB(wdmName, 0);
 
             MenuItemOutputHighImpedance.IsChecked = true;
