@@ -690,11 +690,11 @@ namespace NhMainConfig
                     // medium, and above -6 means high. For example, -9 shows as medium. The values
                     // written by the three click handlers (-12, -6, 0) fall inside these bands, so
                     // reopening the menu shows the same choice.
-                    if (nGainDB <= -12)
+                    if (nGainDB <= (int)Device.EImpedanceValues.eLowImpedance)
                     {
                         MenuItemOutputLowImpedance.IsChecked = true;
                     }
-                    else if (nGainDB <= -6)
+                    else if (nGainDB <= (int)Device.EImpedanceValues.eMediumImpedance)
                     {
                         MenuItemOutputMediumImpedance.IsChecked = true;
                     }
@@ -772,7 +772,7 @@ namespace NhMainConfig
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
             audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
-            api.SetHardwareGainDB(wdmName, -12);
+            api.SetHardwareGainDB(wdmName, (int)Device.EImpedanceValues.eLowImpedance);
 
             // IsCheckable toggles the clicked item, so clicking the already-checked entry would
             // uncheck it. All three states are set explicitly so exactly one stays checked.
@@ -787,7 +787,7 @@ namespace NhMainConfig
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
             audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
-            api.SetHardwareGainDB(wdmName, -6);
+            api.SetHardwareGainDB(wdmName, (int)Device.EImpedanceValues.eMediumImpedance);
 
             MenuItemOutputHighImpedance.IsChecked = false;
             MenuItemOutputMediumImpedance.IsChecked = true;
@@ -800,7 +800,7 @@ namespace NhMainConfig
             AudioDeviceManagerCOM audioDeviceManager = new AudioDeviceManagerLib.AudioDeviceManagerCOMClass();
             string wdmName;
             audioDeviceManager.GetFilterPath(Device.g_sPhysicalHeadphonesFilterName, Device.g_sPhysicalHWID, out wdmName);
-            api.SetHardwareGainDB(wdmName, 0);
+            api.SetHardwareGainDB(wdmName, (int)Device.EImpedanceValues.eHighImpedance);
 
             MenuItemOutputHighImpedance.IsChecked = true;
             MenuItemOutputMediumImpedance.IsChecked = false;
