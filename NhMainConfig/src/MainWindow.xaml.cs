@@ -917,7 +917,7 @@ namespace NhMainConfig
             // 48000 × 24 = 1,152,000 bytes per second.
             waveFormatExt.nBlockAlign = (ushort)(waveFormatExt.nChannels * waveFormatExt.wBitsPerSample / 8);
             waveFormatExt.nAvgBytesPerSec = waveFormatExt.nSamplesPerSec * waveFormatExt.nBlockAlign;
-            waveFormatExt.wFormatTag = 65534; //WAVE_FORMAT_EXTENSIBLE
+            waveFormatExt.wFormatTag = (ushort)NAudio.Wave.WaveFormatEncoding.Extensible;
 
             waveFormatExt.SubFormat = MEDIASUBTYPE_PCM;
 
