@@ -251,8 +251,7 @@ namespace NhMainConfig
             {
                 case Win32API.WM_COPYDATA:
                     {
-                        Win32API.COPYDATASTRUCT cds = new Win32API.COPYDATASTRUCT();
-                        cds = (Win32API.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Win32API.COPYDATASTRUCT));
+                        Win32API.COPYDATASTRUCT cds = (Win32API.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Win32API.COPYDATASTRUCT));
                         // dwData carries the launcher command. Commands not listed fall through,
                         // and the message is left unhandled with a zero result.
                         ENhLauncherCommand cmdType = (ENhLauncherCommand)(int)cds.dwData;
@@ -651,13 +650,11 @@ namespace NhMainConfig
             // devices.
             bSupportBeamForming = audioDevice != null && audioDevice.Type == EAudioDeviceType.Microphone;
 
-            bool bEnableFXs = true;
-            advPanelBorderUC.EnableMICEffect(bEnableFXs);
+            advPanelBorderUC.EnableMICEffect(true);
         }
 
         private void RenderDeviceContextMenu_Opened(object sender, EventArgs e)
         {
-            ContextMenu contextMenu = (ContextMenu)sender;
             AudioDevice audioDevice = (AudioDevice)RenderDeviceListBox.SelectedItem;
 
             MenuItemOutputSeparator.Visibility = Visibility.Hidden;
@@ -728,7 +725,6 @@ namespace NhMainConfig
 
         private void CaptureDeviceContextMenu_Opened(object sender, RoutedEventArgs e)
         {
-            ContextMenu contextMenu = (ContextMenu)sender;
             AudioDevice audioDevice = (AudioDevice)CaptureDeviceListBox.SelectedItem;
             if (audioDevice != null && audioDevice.State == DeviceState.Active)
             {
