@@ -272,7 +272,7 @@ namespace NhMainConfig
                                     // valid only while this message is being handled.
                                     int toSet = *((int*)cds.lpData.ToPointer());
 
-                                    bCurrentSonicMapperState = (toSet == 0) ? false : true;
+                                    bCurrentSonicMapperState = toSet != 0;
 
                                     // The change is queued rather than applied inside the hook.
                                     // The checkbox's Checked or Unchecked handler then runs later
@@ -616,7 +616,7 @@ namespace NhMainConfig
                 var bIsSelected = audioDevice != null;
                 // Effects and tuning are enabled only when a device is selected and the Dolby
                 // checkbox is explicitly unchecked.
-                var bEnableFXs = bIsSelected && DolbyCheckBox.IsChecked == false ? true : false;
+                var bEnableFXs = bIsSelected && DolbyCheckBox.IsChecked == false;
                 advPanelBorderUC.EnableAudioEnhancement(bEnableFXs);
                 advPanelBorderUC.EnableTuning(bEnableFXs);
                 advPanelBorderUC.bNahimicSupport = bIsSelected;
