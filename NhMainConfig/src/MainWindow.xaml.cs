@@ -188,8 +188,8 @@ namespace NhMainConfig
             _mmDeviceEnumerator.RegisterEndpointNotificationCallback(_mmDeviceNotification);
 
             // div AM event
-            HwndSource w = HwndSource.FromHwnd((new WindowInteropHelper(this)).Handle);
-            w.AddHook(new HwndSourceHook(WndProc));
+            HwndSource hwndSource = HwndSource.FromHwnd((new WindowInteropHelper(this)).Handle);
+            hwndSource.AddHook(new HwndSourceHook(WndProc));
 
             Dispatcher.ShutdownStarted += new EventHandler(this.Dispatcher_ShutdownStarted);
             
